@@ -1,0 +1,6 @@
+namespace PelteRia.ViewModels.Vod;
+
+public class SaveVideoResult
+{
+    public string Id { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace PelteRia.ViewModels.Vod;
+
+public class TusProgressViewModel
+{
+    public double Progress { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace PelteRia.ViewModels.Vod;
+
+public class VodResult<T>
+{
+    public T Data { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace PelteRia.ViewModels.Vod;
+
+public class VodSetting
+{
+    public string ApiKey { get; set; }
+    public string BaseUrl { get; set; }
+}
