@@ -17,17 +17,17 @@ namespace ZenviZa.Mapper.Profiles
             CreateMap<Cartoon, CartoonViewModel>().ForMember(dest => dest.Language, opt => opt.MapFrom(src => src.Language.Name));
 
             CreateMap<Sp_GetCartoonById, ActiveCartoonViewModel>()
-                .ForMember(dest => dest.Subjects, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<Api_Subjects>>(src.JsonSubjects)))
-                .ForMember(dest => dest.Tags, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<Api_Tags>>(src.JsonTags)))
-                .ForMember(dest => dest.Ages, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<PelteRia.ViewModels.Cartoon.Age>>(src.JsonAges)))
-                .ForMember(dest => dest.Rate, opt => opt.MapFrom(src => src.JsonRates == null ? null : JsonConvert.DeserializeObject<Rates>(src.JsonRates)))
-                .ForMember(dest => dest.Seasons, opt => opt.MapFrom(src => src.JsonSeasons == null ? null : JsonConvert.DeserializeObject<List<PelteRia.ViewModels.Cartoon.Season>>(src.JsonSeasons)));
+                .ForMember(dest => dest.Subjects, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<Api_Subjects>>(src.Subjects)))
+                .ForMember(dest => dest.Tags, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<Api_Tags>>(src.Tags)))
+                .ForMember(dest => dest.Ages, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<PelteRia.ViewModels.Cartoon.Age>>(src.Ages)))
+                .ForMember(dest => dest.Rate, opt => opt.MapFrom(src => src.Rate == null ? null : JsonConvert.DeserializeObject<Rates>(src.Rate)))
+                .ForMember(dest => dest.Seasons, opt => opt.MapFrom(src => src.Seasons == null ? null : JsonConvert.DeserializeObject<List<PelteRia.ViewModels.Cartoon.Season>>(src.Seasons)));
             CreateMap<Sp_GetPagedCartoon, CartoonRelatedViewModel>()
-                .ForMember(dest => dest.Rate, opt => opt.MapFrom(src => src.JsonRates == null ? null : JsonConvert.DeserializeObject<Rates>(src.JsonRates)));
+                .ForMember(dest => dest.Rate, opt => opt.MapFrom(src => src.Rate == null ? null : JsonConvert.DeserializeObject<Rates>(src.Rate)));
             CreateMap<Sp_GetAdminCartoonById, CartoonViewModel>()
-                .ForMember(dest => dest.Age, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<AgeViewModel>>(src.JsonAges)))
-                .ForMember(dest => dest.Tag, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<Tag>>(src.JsonTags)))
-                .ForMember(dest => dest.Subject, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<Subject>>(src.JsonSubjects)));
+                .ForMember(dest => dest.Age, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<AgeViewModel>>(src.Age)))
+                .ForMember(dest => dest.Tag, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<Tag>>(src.Tag)))
+                .ForMember(dest => dest.Subject, opt => opt.MapFrom(src => JsonConvert.DeserializeObject<List<Subject>>(src.Subject)));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace ZenviZa.Mapper.Profiles
             CreateMap<User, UserViewModel>().ReverseMap();
             CreateMap<Sp_GetOperator, GetOperatorViewModel>();
             CreateMap<Sp_GetProfile, UserProfileViewModel>();
-            CreateMap<Sp_GetPagedUser, UserListViewModel>().ForMember(dest => dest.UnAssignedPlans, opt => opt.MapFrom(src => src.UnAssignedPlansSelect == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<List<UnAssignedPlan>>(src.UnAssignedPlansSelect)));
+            CreateMap<Sp_GetPagedUser, UserListViewModel>().ForMember(dest => dest.UnAssignedPlans, opt => opt.MapFrom(src => src.UnAssignedPlans == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<List<UnAssignedPlan>>(src.UnAssignedPlans)));
         }
     }
 }

@@ -4,7 +4,6 @@ using Microsoft.Extensions.Logging;
 using PelteRia.Data.Context;
 using PelteRia.Entities.Model;
 using PelteRia.Services.Interfaces;
-using PelteRia.Utilities.Extensions;
 using PelteRia.ViewModels;
 using PelteRia.ViewModels.Arvan;
 using System;

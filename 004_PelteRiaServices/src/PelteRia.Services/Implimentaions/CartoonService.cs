@@ -25,6 +25,7 @@ using Microsoft.Data.SqlClient;
 using System.Data;
 using System.Data.Common;
 using Microsoft.Extensions.Configuration;
+using Age = PelteRia.Entities.Model.Age;
 
 namespace PelteRia.Services.Implementaions
 {

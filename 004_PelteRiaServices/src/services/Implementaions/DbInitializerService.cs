@@ -22,7 +22,7 @@ namespace PelteRia.Services.Implementaions
         {
             using (var scope = _scopeFactory.CreateScope())
             { 
-                using (var db = scope.ServiceProvider.GetService<NiniTVContext>())
+                using (var db = scope.ServiceProvider.GetService<TalroVanContext>())
                 {
                     var role = new Role()
                     {

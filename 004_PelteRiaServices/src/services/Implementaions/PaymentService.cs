@@ -316,7 +316,7 @@ public class PaymentService : IPaymentService
             response.EnsureSuccessStatusCode();
             var record =
                 JsonSerializer.Deserialize<PaymentVerifyDto>(response.Content.ReadAsStringAsync().Result,
-                    null);
+                    (JsonSerializerOptions?)null);
 
             return (record.status == 1);
         }

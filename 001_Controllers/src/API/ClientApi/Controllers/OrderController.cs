@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using PelteRia.Services.Interfaces;
 using PelteRia.ViewModels;
-using PelteRia.Services.Services;
 using PelteRia.Utilities;
 using PelteRia.ViewModels.Payment;
 

@@ -8,6 +8,7 @@ using Microsoft.Extensions.Options;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Hosting;
 using PelteRia.Services.Interfaces;
+using PelteRia.Entities.Enums;
 
 namespace PelteRia.Services.Implementaions
 {

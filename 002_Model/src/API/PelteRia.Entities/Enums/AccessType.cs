@@ -1,0 +1,8 @@
+namespace PelteRia.Entities.Enums;
+
+public enum AccessType
+{
+    Free,
+    Subscriber,
+    Advertisement
+}

@@ -1,0 +1,7 @@
+namespace PelteRia.Entities.Enums;
+
+public enum Gender : byte
+{
+    Male = 1,
+    Female = 2
+}

@@ -1,0 +1,7 @@
+namespace PelteRia.Entities.Enums;
+
+public enum PaymentGateway
+{
+    IdPay,
+    Vandar
+}

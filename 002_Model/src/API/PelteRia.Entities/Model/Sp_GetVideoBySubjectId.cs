@@ -1,0 +1,5 @@
+namespace PelteRia.Entities.Model;
+
+public class Sp_GetVideoBySubjectId
+{
+}

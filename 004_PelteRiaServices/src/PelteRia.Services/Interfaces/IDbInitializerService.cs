@@ -1,0 +1,6 @@
+namespace PelteRia.Services.Interfaces;
+
+public interface IDbInitializerService
+{
+    void SeedData();
+}

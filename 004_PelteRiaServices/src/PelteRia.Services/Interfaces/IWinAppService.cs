@@ -1,0 +1,5 @@
+namespace PelteRia.Services.Interfaces;
+
+public interface IWinAppService
+{
+}

@@ -1,0 +1,6 @@
+namespace PelteRia.ViewModels.Account;
+
+public class ClientLoginViewModel
+{
+    public string Mobile { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace PelteRia.ViewModels.Payment;
+
+public class PaymentVerifyDto
+{
+    public int status { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace PelteRia.ViewModels.Rate;
+
+public class AvgRateViewModel
+{
+    public decimal Rate { get; set; }
+    public int Qty { get; set; }
+}

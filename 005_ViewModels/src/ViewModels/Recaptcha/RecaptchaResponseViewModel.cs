@@ -1,0 +1,6 @@
+namespace PelteRia.ViewModels.Recaptcha;
+
+public class RecaptchaResponseViewModel
+{
+    public bool success { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace PelteRia.ViewModels.Season;
+
+public class SeasonViewModel
+{
+}

@@ -1,0 +1,5 @@
+namespace PelteRia.ViewModels.Video;
+
+public class VideoSearchViewModel
+{
+}
