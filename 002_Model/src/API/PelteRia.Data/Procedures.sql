@@ -1,0 +1,3 @@
+-- The stored procedures of PelteRia's SQL Server schema (contracts: the callers in the services).
+-- Run once after the tables are created; the client API runs it when it creates a new database.
+-- The SQL Server stand-in (stubs/SqlServerStandIn) answers the same calls on SQLite.

@@ -1,0 +1,54 @@
+// Part of the SQL Server stand-in (see README): one `EXEC` call, its arguments and the SQLite it runs.
+using System.Data;
+using System.Data.Common;
+using System.Globalization;
+using Microsoft.Data.Sqlite;
+
+namespace SqlServerStandIn;
+
+public sealed class ProcedureCall
+{
+    private readonly SqliteCommand _command;
+    private readonly Dictionary<string, DbParameter> _arguments;
+
+    internal ProcedureCall(SqliteCommand command, Dictionary<string, DbParameter> arguments)
+    {
+        _command = command;
+        _arguments = new(arguments, StringComparer.OrdinalIgnoreCase);
+    }
+
+    public object? this[string name] =>
+        _arguments.TryGetValue(name, out var p) && p.Value is not (null or DBNull) ? p.Value : null;
+
+    /// <summary>Sets an output parameter, as the type its DbType names.</summary>
+    public void Out(string name, object? value)
+    {
+        var parameter = _arguments[name];
+        var type = parameter.DbType switch
+        {
+            DbType.Boolean => typeof(bool),
+            DbType.DateTime or DbType.DateTime2 => typeof(DateTime),
+            DbType.Decimal => typeof(decimal),
+            _ => typeof(int)
+        };
+        parameter.Value = value is null or DBNull ? DBNull.Value : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>Runs SQLite with every input argument bound by its name, and @Now.</summary>
+    public SqliteCommand Sql(string sql)
+    {
+        var command = _command.Connection!.CreateCommand();
+        command.Transaction = _command.Transaction;
+        command.CommandText = sql;
+        foreach (var (name, parameter) in _arguments.Where(a => a.Value.Direction != ParameterDirection.Output))
+            command.Parameters.AddWithValue("@" + name, parameter.Value ?? DBNull.Value);
+        command.Parameters.AddWithValue("@Now", DateTime.Now);
+        return command;
+    }
+
+    public DbDataReader Rows(string sql) => Sql(sql).ExecuteReader();
+
+    public int Run(string sql) => Sql(sql).ExecuteNonQuery();
+
+    public object? Scalar(string sql) => Sql(sql).ExecuteScalar() is var value and not DBNull ? value : null;
+}
