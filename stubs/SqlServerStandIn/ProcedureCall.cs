@@ -34,8 +34,8 @@ public sealed class ProcedureCall
         parameter.Value = value is null or DBNull ? DBNull.Value : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
     }
 
-    /// <summary>Runs SQLite with every input argument bound by its name, and @Now.</summary>
-    public SqliteCommand Sql(string sql)
+    /// <summary>Runs SQLite with every input argument bound by its name, @Now, and the values as @v0, @v1, ...</summary>
+    public SqliteCommand Sql(string sql, params object?[] values)
     {
         var command = _command.Connection!.CreateCommand();
         command.Transaction = _command.Transaction;
@@ -43,12 +43,14 @@ public sealed class ProcedureCall
         foreach (var (name, parameter) in _arguments.Where(a => a.Value.Direction != ParameterDirection.Output))
             command.Parameters.AddWithValue("@" + name, parameter.Value ?? DBNull.Value);
         command.Parameters.AddWithValue("@Now", DateTime.Now);
+        for (var i = 0; i < values.Length; i++)
+            command.Parameters.AddWithValue("@v" + i, values[i] ?? DBNull.Value);
         return command;
     }
 
-    public DbDataReader Rows(string sql) => Sql(sql).ExecuteReader();
+    public DbDataReader Rows(string sql, params object?[] values) => Sql(sql, values).ExecuteReader();
 
-    public int Run(string sql) => Sql(sql).ExecuteNonQuery();
+    public int Run(string sql, params object?[] values) => Sql(sql, values).ExecuteNonQuery();
 
-    public object? Scalar(string sql) => Sql(sql).ExecuteScalar() is var value and not DBNull ? value : null;
+    public object? Scalar(string sql, params object?[] values) => Sql(sql, values).ExecuteScalar() is var value and not DBNull ? value : null;
 }

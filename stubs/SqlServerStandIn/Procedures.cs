@@ -8,6 +8,11 @@ internal static partial class Procedures
 {
     private static readonly Dictionary<string, Func<ProcedureCall, DbDataReader?>> All = new(StringComparer.OrdinalIgnoreCase);
 
+    static Procedures()
+    {
+        Account();
+    }
+
     public static DbDataReader Run(string name, ProcedureCall call) =>
         All.TryGetValue(name, out var procedure)
             ? procedure(call) ?? call.Rows("SELECT NULL WHERE 0")

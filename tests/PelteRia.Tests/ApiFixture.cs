@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -39,14 +41,43 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
         builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, RemoteAddressFilter>());
     }
 
-    /// <summary>A client whose requests come from the given address (the API limits requests per address).</summary>
-    public HttpClient Client(string address = "10.0.0.1", string? token = null)
+    private static int _lastNumber;
+
+    /// <summary>A new mobile number, and a new address to send from (the API limits requests per address).</summary>
+    public static string NewMobile() => $"0912{Interlocked.Increment(ref _lastNumber):0000000}";
+
+    public HttpClient Client(string? token = null, string? address = null)
     {
         var client = CreateClient();
-        client.DefaultRequestHeaders.Add(RemoteAddressFilter.Header, address);
+        client.DefaultRequestHeaders.Add(RemoteAddressFilter.Header, address ?? $"10.1.{Interlocked.Increment(ref _lastNumber) % 250}.{_lastNumber / 250 % 250}");
         if (token != null)
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
         return client;
+    }
+
+    public static Task<HttpResponseMessage> Register(HttpClient client, string mobile, string? referrerCode = null, string route = "user/register") =>
+        client.PostAsJsonAsync("api/Account/" + route,
+            new { name = "Sara " + mobile, mobile, birthDate = "2018-03-21", gender = 2, referrerCode });
+
+    /// <summary>The last message the SMS stand-in received for the mobile that matches, waiting for it a while.</summary>
+    public static async Task<string> Sms(string mobile, Func<string, bool>? match = null)
+    {
+        for (var i = 0; i < 50; i++, await Task.Delay(100))
+            lock (StandInHosts.Sms.Sent)
+                if (StandInHosts.Sms.Sent.LastOrDefault(m => m.Receptor == mobile && (match?.Invoke(m.Text) ?? true)) is { } message)
+                    return message.Text;
+        throw new TimeoutException("No SMS for " + mobile);
+    }
+
+    /// <summary>Registers a new user (with a referrer's code) and verifies the code sent: the access token.</summary>
+    public async Task<string> SignIn(string? mobile = null, string? referrerCode = null)
+    {
+        var client = Client();
+        mobile ??= NewMobile();
+        (await Register(client, mobile, referrerCode)).EnsureSuccessStatusCode();
+        var response = await client.PostAsJsonAsync("api/Account/user/token/verify", new { mobile, token = int.Parse(await Sms(mobile)) });
+        response.EnsureSuccessStatusCode();
+        return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("data").GetString()!;
     }
 
     public T Db<T>(Func<TalroVanContext, T> query)
