@@ -11,6 +11,7 @@ internal static partial class Procedures
     static Procedures()
     {
         Account();
+        Cartoon();
     }
 
     public static DbDataReader Run(string name, ProcedureCall call) =>

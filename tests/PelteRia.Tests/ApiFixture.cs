@@ -8,6 +8,8 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PelteRia.Data.Context;
+using PelteRia.Entities.Enums;
+using PelteRia.Entities.Model;
 
 namespace PelteRia.Tests;
 
@@ -79,6 +81,37 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
         response.EnsureSuccessStatusCode();
         return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("data").GetString()!;
     }
+
+    public static string NewId() => Guid.NewGuid().ToString("N")[..6];
+
+    /// <summary>Puts a cartoon into the database with a new language, producer, subject, age and tag, a season and two videos.</summary>
+    public Cartoon AddCartoon(string title, bool isMovie = false, bool isActive = true, DateTime? createDate = null) => Db(db =>
+    {
+        var now = createDate ?? DateTime.Now;
+        var cartoon = new Cartoon
+        {
+            Title = title, OrigName = title + " (original)", Description = "About " + title, UniqueId = NewId(), IsActive = isActive,
+            IsMovie = isMovie, CreateDate = now, ReleaseDate = now.AddYears(-1), CoverImagePath = "/images/cover/" + title + ".jpg",
+            Language = new Language { Name = "Language " + title }, Producer = new Producer { Name = "Producer " + title, CreateDate = now }
+        };
+        cartoon.CartoonSubject.Add(new CartoonSubject
+            { CreateDate = now, Subject = new Subject { Name = "Subject " + title, Title = title, UniqueId = NewId(), IsActive = true, CreateDate = now } });
+        cartoon.CartoonAge.Add(new CartoonAge
+            { CreateDate = now, Age = new Age { Name = "Age " + title, Title = title, UniqueId = NewId(), IsActive = true, CreateDate = now } });
+        cartoon.CartoonTag.Add(new CartoonTag { CreateDate = now, Tag = new Tag { Name = "Tag " + title, UniqueId = NewId(), CreateDate = now } });
+        var season = new Season { Caption = "Season 1", UserId = 1, IsActive = true, Order = 1, UniqueId = NewId(), CreateDate = now };
+        cartoon.Season.Add(season);
+        for (var i = 1; i <= 2; i++)
+            cartoon.Video.Add(new Video
+            {
+                Title = $"{title} episode {i}", Season = season, IsActive = true, IsPublished = true, VisitCount = 10 * i, CreateDate = now,
+                UniqueId = NewId(), VideoId = Guid.NewGuid().ToString(), Duration = TimeSpan.FromMinutes(7), AccessType = AccessType.Free,
+                CoverImagePath = $"/images/video/{i}.jpg", HlsUrl = $"https://cdn.example/{i}.m3u8"
+            });
+        db.Add(cartoon);
+        db.SaveChanges();
+        return cartoon;
+    });
 
     public T Db<T>(Func<TalroVanContext, T> query)
     {

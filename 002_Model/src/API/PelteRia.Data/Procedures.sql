@@ -86,3 +86,125 @@ BEGIN
     WHERE u.Id = @UserId;
 END
 GO
+
+-- Cartoons ------------------------------------------------------------------------------------------------
+
+CREATE OR ALTER PROCEDURE dbo.GetPagedCartoon
+    @Title NVARCHAR(200), @SubjectId NVARCHAR(6), @AgeId NVARCHAR(6), @IsMovie BIT, @LanguageId SMALLINT,
+    @Skip INT, @Take INT, @Qty INT OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT c.Id INTO #Match
+    FROM dbo.Cartoon c
+    WHERE c.IsActive = 1
+      AND (@Title IS NULL OR c.Title LIKE N'%' + @Title + N'%' OR c.OrigName LIKE N'%' + @Title + N'%')
+      AND (@SubjectId IS NULL OR EXISTS (SELECT 1 FROM dbo.CartoonSubject cs JOIN dbo.Subject s ON s.Id = cs.SubjectId
+                                         WHERE cs.CartoonId = c.Id AND cs.ExitDate IS NULL AND s.UniqueId = @SubjectId))
+      AND (@AgeId IS NULL OR EXISTS (SELECT 1 FROM dbo.CartoonAge ca JOIN dbo.Age a ON a.Id = ca.AgeId
+                                     WHERE ca.CartoonId = c.Id AND ca.ExitDate IS NULL AND a.UniqueId = @AgeId))
+      AND (@IsMovie IS NULL OR ISNULL(c.IsMovie, 0) = @IsMovie)
+      AND (@LanguageId IS NULL OR c.LanguageId = @LanguageId);
+    SET @Qty = @@ROWCOUNT;
+
+    SELECT c.CoverImagePath, c.UniqueId AS Id, c.Title, ISNULL(c.IsMovie, 0) AS IsMovie, l.Name AS Language,
+           (SELECT ISNULL(CAST(AVG(r.Rate) AS DECIMAL(10, 2)), 0) AS Rate, COUNT(*) AS Qty FROM dbo.RateCartoon r
+            WHERE r.CartoonId = c.Id AND r.ExitDate IS NULL FOR JSON PATH, WITHOUT_ARRAY_WRAPPER) AS Rate,
+           (SELECT COUNT(*) FROM dbo.Video v WHERE v.CartoonId = c.Id AND v.IsActive = 1) AS TotalEpisode,
+           (SELECT COUNT(*) FROM dbo.Season s WHERE s.CartoonId = c.Id AND s.IsActive = 1 AND s.ExitDate IS NULL) AS TotalSeason,
+           c.OrigName
+    FROM #Match m JOIN dbo.Cartoon c ON c.Id = m.Id JOIN dbo.Language l ON l.Id = c.LanguageId
+    ORDER BY c.CreateDate DESC
+    OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY;
+END
+GO
+
+-- The client's cartoon page (@UniqueId, @UserId), or any cartoon for the back office (@IsAdmin = 1, @Id).
+CREATE OR ALTER PROCEDURE dbo.GetCartoonById
+    @UniqueId NVARCHAR(6) = NULL, @UserId INT = NULL, @IsAdmin BIT = 0, @Id INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF @IsAdmin = 1
+        SELECT c.Id, c.Title, c.IsActive, c.Description, c.CoverImagePath AS Image, c.ProducerId, p.Name AS ProducerName,
+               c.LanguageId, c.ReleaseDate, c.AvgEpisodeTime,
+               CAST(CASE WHEN EXISTS (SELECT 1 FROM dbo.WaterMark w WHERE w.CartoonId = c.Id AND w.DeleteDate IS NULL)
+                         THEN 1 ELSE 0 END AS BIT) AS IsWaterMark,
+               w.Name AS DefaultWatermark, w.DefaultPosition AS WatermarkPosition,
+               ISNULL((SELECT a.Id, a.Name FROM dbo.CartoonAge ca JOIN dbo.Age a ON a.Id = ca.AgeId
+                       WHERE ca.CartoonId = c.Id AND ca.ExitDate IS NULL FOR JSON PATH), N'[]') AS Age,
+               ISNULL((SELECT t.Id, t.Name FROM dbo.CartoonTag ct JOIN dbo.Tag t ON t.Id = ct.TagId
+                       WHERE ct.CartoonId = c.Id AND ct.ExitDate IS NULL FOR JSON PATH), N'[]') AS Tag,
+               ISNULL((SELECT s.Id, s.Name FROM dbo.CartoonSubject cs JOIN dbo.Subject s ON s.Id = cs.SubjectId
+                       WHERE cs.CartoonId = c.Id AND cs.ExitDate IS NULL FOR JSON PATH), N'[]') AS Subject,
+               c.IsMovie, c.OrigName
+        FROM dbo.Cartoon c
+        LEFT JOIN dbo.Producer p ON p.Id = c.ProducerId
+        OUTER APPLY (SELECT TOP (1) w.Name, w.DefaultPosition FROM dbo.WaterMark w
+                     WHERE w.CartoonId = c.Id AND w.DeleteDate IS NULL AND w.IsDefault = 1) w
+        WHERE c.Id = @Id;
+    ELSE
+        SELECT c.UniqueId AS Id, c.Title, c.Description, c.CoverImagePath AS CoverPath,
+               (SELECT COUNT(*) FROM dbo.Video v WHERE v.CartoonId = c.Id AND v.IsActive = 1) AS TotalEpisode,
+               l.Name AS Language,
+               ISNULL((SELECT s.UniqueId AS Id, s.Name FROM dbo.CartoonSubject cs JOIN dbo.Subject s ON s.Id = cs.SubjectId
+                       WHERE cs.CartoonId = c.Id AND cs.ExitDate IS NULL FOR JSON PATH), N'[]') AS Subjects,
+               ISNULL((SELECT t.UniqueId AS Id, t.Name FROM dbo.CartoonTag ct JOIN dbo.Tag t ON t.Id = ct.TagId
+                       WHERE ct.CartoonId = c.Id AND ct.ExitDate IS NULL FOR JSON PATH), N'[]') AS Tags,
+               (SELECT ISNULL(CAST(AVG(r.Rate) AS DECIMAL(10, 2)), 0) AS Rate, COUNT(*) AS Qty FROM dbo.RateCartoon r
+                WHERE r.CartoonId = c.Id AND r.ExitDate IS NULL FOR JSON PATH, WITHOUT_ARRAY_WRAPPER) AS Rate,
+               (SELECT ISNULL(SUM(v.VisitCount), 0) FROM dbo.Video v WHERE v.CartoonId = c.Id AND v.IsActive = 1) AS VisitCount,
+               ISNULL((SELECT a.UniqueId AS Id, a.Name FROM dbo.CartoonAge ca JOIN dbo.Age a ON a.Id = ca.AgeId
+                       WHERE ca.CartoonId = c.Id AND ca.ExitDate IS NULL FOR JSON PATH), N'[]') AS Ages,
+               ISNULL((SELECT s.UniqueId AS Id, s.Caption AS Name FROM dbo.Season s
+                       WHERE s.CartoonId = c.Id AND s.IsActive = 1 AND s.ExitDate IS NULL
+                       ORDER BY s.[Order], s.Id FOR JSON PATH), N'[]') AS Seasons,
+               CAST(CASE WHEN EXISTS (SELECT 1 FROM dbo.BookmarkCartoon b
+                                      WHERE b.CartoonId = c.Id AND b.UserId = @UserId AND b.ExitDate IS NULL)
+                         THEN 1 ELSE 0 END AS BIT) AS IsBookmark,
+               (SELECT TOP (1) r.Rate FROM dbo.RateCartoon r
+                WHERE r.CartoonId = c.Id AND r.UserId = @UserId AND r.ExitDate IS NULL) AS UserRate,
+               c.BgImage, ISNULL(c.IsMovie, 0) AS IsMovie, c.OrigName
+        FROM dbo.Cartoon c JOIN dbo.Language l ON l.Id = c.LanguageId
+        WHERE c.UniqueId = @UniqueId AND c.IsActive = 1;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.InsertViewerLog
+    @CartoonId NVARCHAR(6), @UserId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    INSERT INTO dbo.ViewerLog (CartoonId, UserId, CreateDate)
+    SELECT Id, @UserId, GETDATE() FROM dbo.Cartoon WHERE UniqueId = @CartoonId;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.UpdateCartoonBookmark
+    @UniqueId NVARCHAR(6), @UserId INT, @Status BIT OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @CartoonId INT = (SELECT Id FROM dbo.Cartoon WHERE UniqueId = @UniqueId AND IsActive = 1);
+    IF @CartoonId IS NULL THROW 50001, N'No such cartoon.', 1;
+    UPDATE dbo.BookmarkCartoon SET ExitDate = GETDATE()
+    WHERE CartoonId = @CartoonId AND UserId = @UserId AND ExitDate IS NULL;
+    SET @Status = CASE WHEN @@ROWCOUNT = 0 THEN 1 ELSE 0 END;
+    IF @Status = 1
+        INSERT INTO dbo.BookmarkCartoon (UserId, CartoonId, CreateDate) VALUES (@UserId, @CartoonId, GETDATE());
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.UpdateRateCartoon
+    @UniqueId NVARCHAR(6), @UserId INT, @Rate DECIMAL(10, 2), @AvgRate DECIMAL(10, 2) OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @CartoonId INT = (SELECT Id FROM dbo.Cartoon WHERE UniqueId = @UniqueId AND IsActive = 1);
+    IF @CartoonId IS NULL THROW 50001, N'No such cartoon.', 1;
+    UPDATE dbo.RateCartoon SET ExitDate = GETDATE()
+    WHERE CartoonId = @CartoonId AND UserId = @UserId AND ExitDate IS NULL;
+    INSERT INTO dbo.RateCartoon (UserId, CartoonId, Rate, CreateDate) VALUES (@UserId, @CartoonId, @Rate, GETDATE());
+    SET @AvgRate = (SELECT AVG(Rate) FROM dbo.RateCartoon WHERE CartoonId = @CartoonId AND ExitDate IS NULL);
+END
+GO
