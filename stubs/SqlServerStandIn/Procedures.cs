@@ -12,6 +12,7 @@ internal static partial class Procedures
     {
         Account();
         Cartoon();
+        Plans();
     }
 
     public static DbDataReader Run(string name, ProcedureCall call) =>

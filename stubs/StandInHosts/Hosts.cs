@@ -7,6 +7,7 @@ public static class Hosts
     {
         var app = WebApplication.CreateBuilder(args).Build();
         Sms.Map(app);
+        Payments.Map(app);
         return app;
     }
 }

@@ -39,6 +39,8 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
             {
                 ["SiteSettings:ConnectionString"] = $"Data Source={Folder}/standin.db",
                 ["SiteSettings:SmsApiSetting:Url"] = HostsUrl,
+                ["SiteSettings:PaymentApiSetting:0:Url"] = HostsUrl,
+                ["SiteSettings:PaymentApiSetting:1:Url"] = HostsUrl.TrimEnd('/'),
             }));
         builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, RemoteAddressFilter>());
     }
@@ -50,7 +52,7 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
 
     public HttpClient Client(string? token = null, string? address = null)
     {
-        var client = CreateClient();
+        var client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
         client.DefaultRequestHeaders.Add(RemoteAddressFilter.Header, address ?? $"10.1.{Interlocked.Increment(ref _lastNumber) % 250}.{_lastNumber / 250 % 250}");
         if (token != null)
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -111,6 +113,18 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
         db.Add(cartoon);
         db.SaveChanges();
         return cartoon;
+    });
+
+    public Plan AddPlan(string title, int price, int days = 30, bool isActive = true, int? offPrice = null) => Db(db =>
+    {
+        var plan = new Plan
+        {
+            Name = title, Title = title, Price = price, OffPrice = offPrice, DurationByDay = days, IsActive = isActive, IsVisible = true,
+            UserId = 1, CreateDate = DateTime.Now
+        };
+        db.Add(plan);
+        db.SaveChanges();
+        return plan;
     });
 
     public T Db<T>(Func<TalroVanContext, T> query)

@@ -208,3 +208,60 @@ BEGIN
     SET @AvgRate = (SELECT AVG(Rate) FROM dbo.RateCartoon WHERE CartoonId = @CartoonId AND ExitDate IS NULL);
 END
 GO
+
+-- Plans, vouchers and payments ----------------------------------------------------------------------------
+
+-- PlanController passes the voucher's id as @VoucherPlanId: the discount of that voucher on each plan it covers.
+CREATE OR ALTER PROCEDURE dbo.GetActivePlan
+    @VoucherPlanId INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT p.Id, p.Title, p.DurationByDay, p.Price, p.OffPrice, p.IsFeatured,
+           (SELECT TOP (1) CASE WHEN vp.IsPercentage = 0 AND ISNULL(vp.AffectOffPrice, 0) = 0 THEN p.Price - vp.Amount
+                                WHEN vp.IsPercentage = 0 THEN p.OffPrice - vp.Amount
+                                WHEN ISNULL(vp.AffectOffPrice, 0) = 0 THEN p.Price - p.Price * vp.Amount / 100
+                                ELSE p.OffPrice - p.OffPrice * vp.Amount / 100 END
+            FROM dbo.VoucherPlan vp
+            WHERE vp.VoucherId = @VoucherPlanId AND vp.PlanId = p.Id AND vp.ExpireDate IS NULL
+              AND vp.StartDate <= GETDATE() AND vp.EndDate >= GETDATE()
+            ORDER BY vp.Id) AS DiscountPrice
+    FROM dbo.[Plan] p
+    WHERE p.IsActive = 1 AND p.IsVisible = 1 AND p.ExitDate IS NULL
+    ORDER BY p.Id;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.VoucherValidation
+    @Voucher NVARCHAR(100), @PlanId INT = NULL, @UserId INT = NULL,
+    @VoucherId INT OUTPUT, @VoucherPlanId INT OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT @VoucherId = 0, @VoucherPlanId = 0;
+    SELECT TOP (1) @VoucherId = v.Id, @VoucherPlanId = CASE WHEN @PlanId IS NULL THEN 0 ELSE vp.Id END
+    FROM dbo.Voucher v JOIN dbo.VoucherPlan vp ON vp.VoucherId = v.Id
+    WHERE v.Code = @Voucher AND v.ExpireDate IS NULL AND vp.ExpireDate IS NULL
+      AND vp.StartDate <= GETDATE() AND vp.EndDate >= GETDATE() AND (@PlanId IS NULL OR vp.PlanId = @PlanId)
+      AND (SELECT COUNT(*) FROM dbo.UserPlan up WHERE up.VoucherPlanId = vp.Id AND up.UserId = @UserId) < vp.ValidCountPerUser
+    ORDER BY vp.Id;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.GetPagedTransaction
+    @UserId INT, @Skip INT, @Take INT, @Qty INT OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET @Qty = (SELECT COUNT(*) FROM dbo.PaymentInit WHERE UserId = @UserId);
+    SELECT i.CreateDate, i.Amount, r.IsVerified, r.TrackId, p.Title, v.Name AS VoucherName
+    FROM dbo.PaymentInit i
+    JOIN dbo.[Plan] p ON p.Id = i.PlanId
+    OUTER APPLY (SELECT TOP (1) r.IsVerified, r.TrackId FROM dbo.PaymentResult r WHERE r.PaymentInitId = i.Id ORDER BY r.Id DESC) r
+    LEFT JOIN dbo.VoucherPlan vp ON vp.Id = i.voucherPlanId
+    LEFT JOIN dbo.Voucher v ON v.Id = vp.VoucherId
+    WHERE i.UserId = @UserId
+    ORDER BY i.CreateDate DESC, i.Id DESC
+    OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY;
+END
+GO

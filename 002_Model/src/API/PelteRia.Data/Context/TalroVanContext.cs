@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 using PelteRia.Entities.Model;
 
 namespace PelteRia.Data.Context;
@@ -45,6 +46,8 @@ public class TalroVanContext : DbContext, IUnitOfWork
     protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
     {
         configurationBuilder.Properties<decimal>().HavePrecision(10, 2);
+        // Columns are NULL where the code saves rows without them (PaymentInit.TransId, SlideShow.Url, ...).
+        configurationBuilder.Conventions.Remove(typeof(NonNullableReferencePropertyConvention));
     }
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
