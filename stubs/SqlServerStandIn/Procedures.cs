@@ -13,6 +13,7 @@ internal static partial class Procedures
         Account();
         Cartoon();
         Plans();
+        Catalogue();
     }
 
     public static DbDataReader Run(string name, ProcedureCall call) =>

@@ -8,6 +8,7 @@ public static class Hosts
         var app = WebApplication.CreateBuilder(args).Build();
         Sms.Map(app);
         Payments.Map(app);
+        Arvan.Map(app);
         return app;
     }
 }

@@ -1,9 +1,11 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Security.Claims;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -33,6 +35,7 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseEnvironment("Production");
+        builder.UseSetting(WebHostDefaults.WebRootKey, Folder);
         builder.ConfigureAppConfiguration((context, config) => config
             .AddJsonFile(Path.Combine(context.HostingEnvironment.ContentRootPath, "appsettings.StandIn.json"))
             .AddInMemoryCollection(new Dictionary<string, string?>
@@ -41,6 +44,8 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
                 ["SiteSettings:SmsApiSetting:Url"] = HostsUrl,
                 ["SiteSettings:PaymentApiSetting:0:Url"] = HostsUrl,
                 ["SiteSettings:PaymentApiSetting:1:Url"] = HostsUrl.TrimEnd('/'),
+                ["SiteSettings:VodSetting:BaseUrl"] = HostsUrl,
+                ["SiteSettings:VideoSetting:WatermarkPath"] = Path.Combine(context.HostingEnvironment.ContentRootPath, "wwwroot", "watermarks"),
             }));
         builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, RemoteAddressFilter>());
     }
@@ -127,6 +132,19 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
         return plan;
     });
 
+    /// <summary>A scope of the program's own services, on a request signed in as that user (the admin by default).</summary>
+    public IServiceScope Scope(int userId = 1, string role = "admin")
+    {
+        var scope = Services.CreateScope();
+        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext
+        {
+            RequestServices = scope.ServiceProvider,
+            User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.UserData, userId.ToString()), new Claim(ClaimTypes.Role, role) }, "Test")),
+            Connection = { RemoteIpAddress = IPAddress.Loopback }
+        };
+        return scope;
+    }
+
     public T Db<T>(Func<TalroVanContext, T> query)
     {
         using var scope = Services.CreateScope();
@@ -155,6 +173,11 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
             next(app);
         };
     }
+}
+
+public static class ScopeExtensions
+{
+    public static T Get<T>(this IServiceScope scope) where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
 }
 
 [CollectionDefinition("api")]

@@ -265,3 +265,57 @@ BEGIN
     OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY;
 END
 GO
+
+-- Back-office catalogue ------------------------------------------------------------------------------------
+
+CREATE OR ALTER PROCEDURE dbo.IsValidAgeUniqueId
+    @UniqueId NVARCHAR(6), @IsValid BIT OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET @IsValid = CASE WHEN EXISTS (SELECT 1 FROM dbo.Age WHERE UniqueId = @UniqueId) THEN 0 ELSE 1 END;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.IsValidSubjectUniqueId
+    @UniqueId NVARCHAR(6), @IsValid BIT OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET @IsValid = CASE WHEN EXISTS (SELECT 1 FROM dbo.Subject WHERE UniqueId = @UniqueId) THEN 0 ELSE 1 END;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.IsValidCartoonUniqueId
+    @UniqueId NVARCHAR(6), @IsValid BIT OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET @IsValid = CASE WHEN EXISTS (SELECT 1 FROM dbo.Cartoon WHERE UniqueId = @UniqueId) THEN 0 ELSE 1 END;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.GetTagByUsed
+    @Name NVARCHAR(200)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT t.Id, t.Name FROM dbo.Tag t
+    WHERE (@Name IS NULL OR t.Name LIKE N'%' + @Name + N'%')
+      AND (EXISTS (SELECT 1 FROM dbo.CartoonTag ct WHERE ct.TagId = t.Id AND ct.ExitDate IS NULL)
+           OR EXISTS (SELECT 1 FROM dbo.VideoTag vt WHERE vt.TagId = t.Id))
+    ORDER BY t.Name;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.GetSubjectByActiveVideo
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT s.UniqueId AS Id, s.Name FROM dbo.Subject s
+    WHERE s.IsActive = 1 AND s.ExitDate IS NULL
+      AND EXISTS (SELECT 1 FROM dbo.VideoSubject vs JOIN dbo.Video v ON v.Id = vs.VideoId
+                  WHERE vs.SubjectId = s.Id AND v.IsActive = 1 AND v.IsPublished = 1)
+    ORDER BY s.[Order], s.Id;
+END
+GO
