@@ -4,7 +4,8 @@
 set -e
 cd "$(dirname "$0")/.."
 dotnet build PelteRia.sln
-dotnet run --no-build --project stubs/StandInHosts -- --urls http://127.0.0.1:5080 &
+dotnet run --no-build --project stubs/StandInHosts -- --urls http://127.0.0.1:5080 --RecaptchaSecret stand-in-secret &
 trap 'kill $!' EXIT
 cd 001_Controllers
 ASPNETCORE_ENVIRONMENT=StandIn dotnet run --no-build --no-launch-profile
+

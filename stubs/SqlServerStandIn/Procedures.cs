@@ -14,6 +14,7 @@ internal static partial class Procedures
         Cartoon();
         Plans();
         Catalogue();
+        People();
     }
 
     public static DbDataReader Run(string name, ProcedureCall call) =>

@@ -9,6 +9,7 @@ public static class Hosts
         Sms.Map(app);
         Payments.Map(app);
         Arvan.Map(app);
+        Recaptcha.Map(app);
         return app;
     }
 }

@@ -27,7 +27,7 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        Hosts = StandInHosts.Hosts.Build(new[] { "--urls", "http://127.0.0.1:0" });
+        Hosts = StandInHosts.Hosts.Build(new[] { "--urls", "http://127.0.0.1:0", "--RecaptchaSecret", "stand-in-secret" });
         await Hosts.StartAsync();
         _ = Server;
     }
@@ -45,6 +45,7 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
                 ["SiteSettings:PaymentApiSetting:0:Url"] = HostsUrl,
                 ["SiteSettings:PaymentApiSetting:1:Url"] = HostsUrl.TrimEnd('/'),
                 ["SiteSettings:VodSetting:BaseUrl"] = HostsUrl,
+                ["SiteSettings:reCAPTCHA:BaseUrl"] = HostsUrl,
                 ["SiteSettings:VideoSetting:WatermarkPath"] = Path.Combine(context.HostingEnvironment.ContentRootPath, "wwwroot", "watermarks"),
             }));
         builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, RemoteAddressFilter>());
@@ -144,6 +145,8 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
         };
         return scope;
     }
+
+    public int UserId(string mobile) => Db(db => db.Set<User>().Single(x => x.Mobile == mobile && x.ExitDate == null).Id);
 
     public T Db<T>(Func<TalroVanContext, T> query)
     {

@@ -106,7 +106,7 @@ public class CatalogueTests(ApiFixture api)
     }
 
     [Fact]
-    public void LanguagesAndProducers_AreAddedEditedPagedAndFound()
+    public async Task LanguagesAndProducers_AreAddedEditedPagedAndFound()
     {
         using var scope = api.Scope();
         var (languages, producers) = (scope.Get<ILanguageService>(), scope.Get<IProducerService>());
@@ -124,12 +124,12 @@ public class CatalogueTests(ApiFixture api)
         Assert.Contains(languages.GetPagedLanguage(new LanguageQueryModel { Page = 1, PageSize = 1000 }).Items, x => x.Id == language.Id);
         Assert.Equal("A studio", producers.GetByName(name + "!").Description);
         Assert.Null(producers.GetByName(name + "!", producerId));
-        Assert.Equal(producerId, Assert.Single(producers.GetList(name).Result).Id);
+        Assert.Equal(producerId, Assert.Single(await producers.GetList(name)).Id);
         Assert.Equal(producerId, producers.GetPagedProducer(new ProducerQueryViewModel { Page = 1, PageSize = 1 }).Items.Single().Id);
     }
 
     [Fact]
-    public void CartoonAdmin_AddsWithChannelAndWatermarksReadsEditsSwitchesAndPages()
+    public async Task CartoonAdmin_AddsWithChannelAndWatermarksReadsEditsSwitchesAndPages()
     {
         var old = api.AddCartoon("Admin source " + ApiFixture.NewId());
         var (subject, age, tag) = (old.CartoonSubject.Single().Subject, old.CartoonAge.Single().Age, old.CartoonTag.Single().Tag);
@@ -174,7 +174,7 @@ public class CatalogueTests(ApiFixture api)
         Assert.True(cartoons.IsExists(" " + title.Replace(" ", "  ") + "!"));
         var page = cartoons.GetPagedCartoon(new CartoonQueryViewModel { Title = title, Page = 1, PageSize = 10 });
         Assert.Equal((1, 0, 0), (page.TotalItems, page.Items.Single().VideoQty, page.Items.Single().SeasonQty));
-        Assert.Single(cartoons.Get(title).Result);
+        Assert.Single(await cartoons.Get(title));
     }
 
     [Fact]

@@ -319,3 +319,115 @@ BEGIN
     ORDER BY s.[Order], s.Id;
 END
 GO
+
+-- Back-office users, plans and payments --------------------------------------------------------------------
+
+CREATE OR ALTER PROCEDURE dbo.GetOperator
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT u.Id, u.Name FROM dbo.[User] u
+    WHERE u.ExitDate IS NULL
+      AND EXISTS (SELECT 1 FROM dbo.UserRole ur JOIN dbo.Role r ON r.Id = ur.RoleId WHERE ur.UserId = u.Id AND r.Name = N'operator')
+    ORDER BY u.Name;
+END
+GO
+
+-- The users GetPagedUser and GetPagedUserCount list: not exited, every given filter, admins only for an admin.
+CREATE OR ALTER FUNCTION dbo.FilteredUsers
+    (@Name NVARCHAR(200), @Mobile NVARCHAR(20), @HasPlan BIT, @ExpireDateFrom DATETIME2, @ExpireDateTo DATETIME2, @RoleId INT, @IsAdmin BIT)
+RETURNS TABLE
+AS
+RETURN
+    SELECT u.Id, u.Name, u.Mobile, u.CreateDate, u.Gender, u.BirthDate, running.Title AS RunningPlan, latest.ExpireDate AS LatestExpiry
+    FROM dbo.[User] u
+    OUTER APPLY (SELECT TOP (1) p.Title FROM dbo.UserPlan up JOIN dbo.[Plan] p ON p.Id = up.PlanId
+                 WHERE up.UserId = u.Id AND up.CreateDate <= GETDATE() AND up.ExpireDate > GETDATE() ORDER BY up.ExpireDate DESC) running
+    OUTER APPLY (SELECT MAX(up.ExpireDate) AS ExpireDate FROM dbo.UserPlan up WHERE up.UserId = u.Id) latest
+    WHERE u.ExitDate IS NULL
+      AND (@Name IS NULL OR u.Name LIKE N'%' + @Name + N'%') AND (@Mobile IS NULL OR u.Mobile LIKE N'%' + @Mobile + N'%')
+      AND (@HasPlan IS NULL OR CASE WHEN running.Title IS NULL THEN 0 ELSE 1 END = @HasPlan)
+      AND (@ExpireDateFrom IS NULL OR latest.ExpireDate >= @ExpireDateFrom) AND (@ExpireDateTo IS NULL OR latest.ExpireDate <= @ExpireDateTo)
+      AND (@RoleId IS NULL OR EXISTS (SELECT 1 FROM dbo.UserRole ur WHERE ur.UserId = u.Id AND ur.RoleId = @RoleId))
+      AND (@IsAdmin = 1 OR NOT EXISTS (SELECT 1 FROM dbo.UserRole ur JOIN dbo.Role r ON r.Id = ur.RoleId
+                                       WHERE ur.UserId = u.Id AND r.Name = N'admin'));
+GO
+
+CREATE OR ALTER PROCEDURE dbo.GetPagedUserCount
+    @Name NVARCHAR(200), @Mobile NVARCHAR(20), @HasPlan BIT, @ExpireDateFrom DATETIME2, @ExpireDateTo DATETIME2, @RoleId INT,
+    @IsAdmin BIT, @Qty INT OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET @Qty = (SELECT COUNT(*) FROM dbo.FilteredUsers(@Name, @Mobile, @HasPlan, @ExpireDateFrom, @ExpireDateTo, @RoleId, @IsAdmin));
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.GetPagedUser
+    @Name NVARCHAR(200), @Mobile NVARCHAR(20), @HasPlan BIT, @ExpireDateFrom DATETIME2, @ExpireDateTo DATETIME2, @RoleId INT,
+    @IsAdmin BIT, @Skip INT, @Take INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT u.Id, u.Name, u.Mobile, u.CreateDate, ISNULL(u.RunningPlan, N'') AS CurrentPlan, u.Gender, u.BirthDate,
+           u.LatestExpiry AS ExpireDate,
+           (SELECT i.Id, p.Title AS PlanName
+            FROM dbo.PaymentInit i JOIN dbo.PaymentResult r ON r.PaymentInitId = i.Id JOIN dbo.[Plan] p ON p.Id = i.PlanId
+            WHERE i.UserId = u.Id AND r.IsVerified = 1 AND NOT EXISTS (SELECT 1 FROM dbo.UserPlan up WHERE up.PaymentId = r.Id)
+            FOR JSON PATH) AS UnAssignedPlans
+    FROM dbo.FilteredUsers(@Name, @Mobile, @HasPlan, @ExpireDateFrom, @ExpireDateTo, @RoleId, @IsAdmin) u
+    ORDER BY u.CreateDate DESC, u.Id DESC
+    OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.GetUnCompletedRegister
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT Mobile, Name FROM dbo.[User] WHERE IsActive = 0 AND ExitDate IS NULL AND RegisterReminderTime IS NULL;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.IsUserActivePlan
+    @UserId INT, @Status BIT OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET @Status = CASE WHEN EXISTS (SELECT 1 FROM dbo.UserPlan
+                                    WHERE UserId = @UserId AND CreateDate <= GETDATE() AND ExpireDate > GETDATE()) THEN 1 ELSE 0 END;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.GetRemainingDaysPlan
+    @DaysLeft INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT up.UserId, up.ExpireDate, DATEDIFF(SECOND, GETDATE(), up.ExpireDate) / 86400 AS DaysLeft, u.Mobile
+    FROM dbo.UserPlan up JOIN dbo.[User] u ON u.Id = up.UserId
+    WHERE up.ExpireDate = (SELECT MAX(ExpireDate) FROM dbo.UserPlan WHERE UserId = up.UserId)
+      AND up.ExpireDate > GETDATE() AND up.ExpireDate <= DATEADD(DAY, @DaysLeft, GETDATE())
+      AND up.SentReminderDate IS NULL AND u.ExitDate IS NULL;
+END
+GO
+
+CREATE OR ALTER PROCEDURE dbo.GetPagedUserTransaction
+    @UserId INT, @IsVerified BIT, @CardNumber NVARCHAR(50), @FromDate DATETIME2, @ToDate DATETIME2, @Skip INT, @Take INT,
+    @Qty INT OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT r.Id, ISNULL(r.CreateDate, i.CreateDate) AS CreateDate, r.CardNumber, ISNULL(r.IsVerified, 0) AS IsVerified, r.Amount,
+           p.Title AS PlanName, r.TrackId
+    INTO #Match
+    FROM dbo.PaymentResult r JOIN dbo.PaymentInit i ON i.Id = r.PaymentInitId JOIN dbo.[Plan] p ON p.Id = i.PlanId
+    WHERE (@UserId IS NULL OR i.UserId = @UserId) AND (@IsVerified IS NULL OR ISNULL(r.IsVerified, 0) = @IsVerified)
+      AND (@CardNumber IS NULL OR r.CardNumber LIKE N'%' + @CardNumber + N'%')
+      AND (@FromDate IS NULL OR r.CreateDate >= @FromDate) AND (@ToDate IS NULL OR r.CreateDate <= @ToDate);
+    SET @Qty = @@ROWCOUNT;
+    SELECT CreateDate, CardNumber, IsVerified, Amount, PlanName, TrackId FROM #Match
+    ORDER BY CreateDate DESC, Id DESC
+    OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY;
+END
+GO
