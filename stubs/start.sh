@@ -4,8 +4,8 @@
 set -e
 cd "$(dirname "$0")/.."
 dotnet build PelteRia.sln
-dotnet run --no-build --project stubs/StandInHosts -- --urls http://127.0.0.1:5080 --RecaptchaSecret stand-in-secret &
+dotnet stubs/StandInHosts/bin/Debug/net10.0/StandInHosts.dll --urls http://127.0.0.1:5080 --RecaptchaSecret stand-in-secret \
+    --ArvanVideos stubs/StandInHosts/arvan-videos.json --FetchKey stand-in-fetch-key --DownloadFolder 001_Controllers/wwwroot &
 trap 'kill $!' EXIT
 cd 001_Controllers
-ASPNETCORE_ENVIRONMENT=StandIn dotnet run --no-build --no-launch-profile
-
+ASPNETCORE_ENVIRONMENT=StandIn dotnet bin/Debug/net10.0/PelteRia.ClientApi.dll

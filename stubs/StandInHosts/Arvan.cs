@@ -1,5 +1,8 @@
-// Stand-in for the Arvan VOD API (see README): the channels and watermarks made through it.
+// Stand-in for the Arvan VOD API (see README): the channels and watermarks made through it, and the channels and
+// videos of the JSON file named at its start (--ArvanVideos: [{ "id", "title", "videos": [Arvan video objects] }]),
+// listed page by page as Arvan lists them.
 using System.Collections.Concurrent;
+using System.Text.Json;
 
 namespace StandInHosts;
 
@@ -12,13 +15,24 @@ public static class Arvan
     public static readonly ConcurrentDictionary<string, Channel> Channels = new();
     public static readonly ConcurrentDictionary<string, Watermark> Watermarks = new();
 
+    private record FileChannel(string id, string title, List<JsonElement> videos);
+
     public static void Map(WebApplication app)
     {
+        List<FileChannel> File() => app.Configuration["ArvanVideos"] is { } path && System.IO.File.Exists(path)
+            ? JsonSerializer.Deserialize<List<FileChannel>>(System.IO.File.ReadAllText(path))!
+            : new();
         var vod = app.MapGroup("vod/2.0").AddEndpointFilter((context, next) =>
             context.HttpContext.Request.Headers.Authorization.ToString().StartsWith("Apikey ")
                 ? next(context)
                 : ValueTask.FromResult<object?>(Results.Json(new { message = "Unauthenticated." }, statusCode: 401)));
 
+        vod.MapGet("channels", (int? page, int? per_page) =>
+            Page(File().Select(c => new Channel(c.id, c.title)).Concat(Channels.Values).ToList(), page, per_page));
+        vod.MapGet("channels/{channelId}/videos", (string channelId, int? page, int? per_page) =>
+            File().FirstOrDefault(c => c.id == channelId) is { } channel ? Page(channel.videos, page, per_page)
+            : Channels.ContainsKey(channelId) ? Page(new List<JsonElement>(), page, per_page)
+            : Results.Json(new { message = "Channel not found." }, statusCode: 404));
         vod.MapPost("channels", (Channel request) =>
         {
             var channel = new Channel(Guid.NewGuid().ToString(), request.title);
@@ -34,5 +48,15 @@ public static class Arvan
             Watermarks[watermark.id] = watermark;
             return Results.Json(new { message = "Watermark created.", data = watermark }, statusCode: 201);
         }).DisableAntiforgery();
+    }
+
+    private static IResult Page<T>(List<T> items, int? page, int? perPage)
+    {
+        var (current, size) = (page ?? 1, perPage ?? 15);
+        return Results.Json(new
+        {
+            data = items.Skip((current - 1) * size).Take(size),
+            meta = new { current_page = current, per_page = size, total = items.Count, last_page = Math.Max(1, (items.Count + size - 1) / size) }
+        });
     }
 }

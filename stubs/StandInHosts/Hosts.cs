@@ -10,6 +10,7 @@ public static class Hosts
         Payments.Map(app);
         Arvan.Map(app);
         Recaptcha.Map(app);
+        DownloadHost.Map(app);
         return app;
     }
 }

@@ -27,7 +27,11 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        Hosts = StandInHosts.Hosts.Build(new[] { "--urls", "http://127.0.0.1:0", "--RecaptchaSecret", "stand-in-secret" });
+        Hosts = StandInHosts.Hosts.Build(new[]
+        {
+            "--urls", "http://127.0.0.1:0", "--RecaptchaSecret", "stand-in-secret", "--ArvanVideos", Path.Combine(Folder, "arvan-videos.json"),
+            "--FetchKey", "test-fetch-key", "--DownloadFolder", Path.Combine(Folder, "download-host")
+        });
         await Hosts.StartAsync();
         _ = Server;
     }
@@ -46,6 +50,8 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
                 ["SiteSettings:PaymentApiSetting:1:Url"] = HostsUrl.TrimEnd('/'),
                 ["SiteSettings:VodSetting:BaseUrl"] = HostsUrl,
                 ["SiteSettings:reCAPTCHA:BaseUrl"] = HostsUrl,
+                ["DownloadHostSetting:BaseUrl"] = HostsUrl.TrimEnd('/'),
+                ["DownloadHostSetting:FetchKey"] = "test-fetch-key",
                 ["SiteSettings:VideoSetting:WatermarkPath"] = Path.Combine(context.HostingEnvironment.ContentRootPath, "wwwroot", "watermarks"),
             }));
         builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, RemoteAddressFilter>());
