@@ -15,6 +15,7 @@ internal static partial class Procedures
         Plans();
         Catalogue();
         People();
+        Sitemaps();
     }
 
     public static DbDataReader Run(string name, ProcedureCall call) =>

@@ -52,6 +52,7 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
                 ["SiteSettings:reCAPTCHA:BaseUrl"] = HostsUrl,
                 ["DownloadHostSetting:BaseUrl"] = HostsUrl.TrimEnd('/'),
                 ["DownloadHostSetting:FetchKey"] = "test-fetch-key",
+                ["SiteSettings:SitemapPath"] = Path.Combine(Folder, "sitemap"),
                 ["SiteSettings:VideoSetting:WatermarkPath"] = Path.Combine(context.HostingEnvironment.ContentRootPath, "wwwroot", "watermarks"),
             }));
         builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, RemoteAddressFilter>());

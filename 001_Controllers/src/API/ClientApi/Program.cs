@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
+using PelteRia.ClientApi;
 using PelteRia.Data.Context;
 using PelteRia.Services.HubClasses;
 using PelteRia.Services.Implementaions;
@@ -80,6 +81,37 @@ services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme)
 services.AddAuthorization();
 services.AddControllers();
 services.AddSignalR();
+
+// The background tasks that SiteSettings switches on.
+services.AddSingleton(TimeProvider.System);
+void AddTask(string name, Func<SiteSettings, bool> enabled, Func<SiteSettings, DateTimeOffset, bool, TimeSpan> untilRun,
+    Func<IServiceProvider, SiteSettings, Task> run) => services.AddSingleton<IHostedService>(sp =>
+    ActivatorUtilities.CreateInstance<ScheduledTask>(sp, new ScheduledTask.Schedule(name, enabled, untilRun, run)));
+AddTask("sitemaps", s => s.EnableSiteMapUpdaterTask,
+    (s, now, _) => ScheduledTask.UntilDaily(now, new TimeSpan(s.SiteMapUpdaterStartHour, s.SiteMapUpdaterStartMinute, 0)),
+    (scope, _) =>
+    {
+        var sitemaps = scope.GetRequiredService<ISiteMapBuilderService>();
+        sitemaps.MainBuilder();
+        sitemaps.CartoonBuilder();
+        sitemaps.VideoBuilder();
+        sitemaps.TagBuilder();
+        return Task.CompletedTask;
+    });
+AddTask("uncompleted registrations", s => s.EnableUnCompletedRegisterTask,
+    (s, _, first) => first ? TimeSpan.Zero : TimeSpan.FromMinutes(s.UnCompletedRegisterTimeInterval),
+    (scope, _) => scope.GetRequiredService<IUsersService>().SendUnCompletedRegisterNotify());
+AddTask("remaining days", s => s.EnableRemainingDaysPlanTask,
+    (s, now, _) => ScheduledTask.UntilDaily(now, TimeSpan.Parse(s.RemainingDaysPlanStartTime)),
+    async (scope, s) =>
+    {
+        var (plans, sms) = (scope.GetRequiredService<IPlanService>(), scope.GetRequiredService<ISmsService>());
+        foreach (var reminder in plans.GetRemainingDaysPlan(s.RemainingDaysPlanReminder))
+        {
+            await sms.SendMessageAsync(reminder.Mobile, string.Format(s.RemainingDaysMessage, reminder.DaysLeft));
+            plans.SetSentReminder(reminder.UserId, reminder.ExpireDate);
+        }
+    });
 
 var app = builder.Build();
 

@@ -431,3 +431,16 @@ BEGIN
     OFFSET @Skip ROWS FETCH NEXT @Take ROWS ONLY;
 END
 GO
+
+-- Sitemaps ------------------------------------------------------------------------------------------------
+
+CREATE OR ALTER PROCEDURE dbo.GetTagForSitemap
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT t.UniqueId, t.Name, MAX(v.CreateDate) AS LastMod
+    FROM dbo.Tag t JOIN dbo.VideoTag vt ON vt.TagId = t.Id JOIN dbo.Video v ON v.Id = vt.VideoId
+    WHERE v.IsActive = 1 AND v.IsPublished = 1
+    GROUP BY t.Id, t.UniqueId, t.Name;
+END
+GO

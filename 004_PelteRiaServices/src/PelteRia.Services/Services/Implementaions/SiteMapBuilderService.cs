@@ -123,7 +123,7 @@ namespace PelteRia.Services.Implementaions
                             Description = string.Format("{0} - {1}", x.Cartoon.Title, x.Title),
                             Url = x.AccessType == AccessType.Free ? x.HlsUrl : null,
                             x.Duration,
-                            Rating = x.RateVideo.Where(e=>!e.ExitDate.HasValue).Average(e => e.Rate),
+                            Rating = x.RateVideo.Where(e=>!e.ExitDate.HasValue).Average(e => (decimal?)e.Rate) ?? 0,
                             x.VisitCount,
                             IsSubscription = x.AccessType == AccessType.Subscriber || x.AccessType == AccessType.Advertisement,
 
