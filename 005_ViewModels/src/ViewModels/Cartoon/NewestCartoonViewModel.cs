@@ -1,16 +1,7 @@
 namespace PelteRia.ViewModels.Cartoon;
 
-public class NewestCartoonViewModel
+public class NewestCartoonViewModel : CartoonRelatedViewModel
 {
-    public string Id { get; set; }
-    public string Title { get; set; }
     public string Description { get; set; }
-    public string CoverImagePath { get; set; }
-    public bool IsMovie { get; set; }
-    public string Language { get; set; }
-    public string OrigName { get; set; }
     public long VisitCount { get; set; }
-    public Rates Rate { get; set; }
-    public int TotalEpisode { get; set; }
-    public int TotalSeason { get; set; }
 }
