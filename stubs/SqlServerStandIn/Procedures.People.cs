@@ -73,7 +73,7 @@ internal static partial class Procedures
                 SELECT COALESCE(r.CreateDate, i.CreateDate) AS CreateDate, r.CardNumber, COALESCE(r.IsVerified, 0) AS IsVerified,
                        r.Amount, p.Title AS PlanName, r.TrackId
                 {UserTransactions}
-                ORDER BY r.CreateDate DESC, r.Id DESC LIMIT @Take OFFSET @Skip
+                ORDER BY COALESCE(r.CreateDate, i.CreateDate) DESC, r.Id DESC LIMIT @Take OFFSET @Skip
                 """);
         };
     }

@@ -114,6 +114,12 @@ public class AccountTests(ApiFixture api)
             edited.GetProperty("birthDate").GetString()));
         Assert.Equal(profile.GetProperty("mobile").GetString(), edited.GetProperty("mobile").GetString());
         Assert.Equal(HttpStatusCode.Unauthorized, (await api.Client().GetAsync("api/Account/user/profile")).StatusCode);
+
+        var admin = api.Client();
+        await admin.PostAsJsonAsync("api/Account/user/login", new { mobile = "09000000000" });
+        var verified = await admin.PostAsJsonAsync("api/Account/user/token/verify", new { mobile = "09000000000", token = int.Parse(await ApiFixture.Sms("09000000000")) });
+        var adminProfile = await Json(await api.Client((await Json(verified)).GetProperty("data").GetString()).GetAsync("api/Account/user/profile"));
+        Assert.Equal(("کاربر مدیر", JsonValueKind.Null), (adminProfile.GetProperty("name").GetString(), adminProfile.GetProperty("birthDate").ValueKind));
     }
 
     [Fact]

@@ -66,7 +66,7 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
     public HttpClient Client(string? token = null, string? address = null)
     {
         var client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-        client.DefaultRequestHeaders.Add(RemoteAddressFilter.Header, address ?? $"10.1.{Interlocked.Increment(ref _lastNumber) % 250}.{_lastNumber / 250 % 250}");
+        client.DefaultRequestHeaders.Add(RemoteAddressFilter.Header, address ?? $"127.1.{Interlocked.Increment(ref _lastNumber) % 250}.{_lastNumber / 250 % 250}");
         if (token != null)
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
         return client;

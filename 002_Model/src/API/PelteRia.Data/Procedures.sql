@@ -10,6 +10,7 @@ CREATE OR ALTER PROCEDURE dbo.InsertUserPlan
 AS
 BEGIN
     SET NOCOUNT ON;
+    IF NOT EXISTS (SELECT 1 FROM dbo.[Plan] WHERE Id = @PlanId) THROW 50002, N'No such plan.', 1;
     -- The plan starts when the user's latest plan ends, or now.
     DECLARE @Start DATETIME2 = GETDATE();
     DECLARE @Latest DATETIME2 = (SELECT MAX(ExpireDate) FROM dbo.UserPlan WHERE UserId = @UserId);
@@ -80,7 +81,7 @@ AS
 BEGIN
     SET NOCOUNT ON;
     SELECT u.Name, u.BirthDate, u.Mobile, u.Gender, u.ReferrerCode,
-           ISNULL((SELECT CASE WHEN MAX(p.ExpireDate) > GETDATE() THEN DATEDIFF(SECOND, GETDATE(), MAX(p.ExpireDate)) / 86400 ELSE 0 END
+           ISNULL((SELECT CASE WHEN MAX(p.ExpireDate) > GETDATE() THEN DATEDIFF(MINUTE, GETDATE(), MAX(p.ExpireDate)) / 1440 ELSE 0 END
                    FROM dbo.UserPlan p WHERE p.UserId = u.Id), 0) AS RemainingDays
     FROM dbo.[User] u
     WHERE u.Id = @UserId;
@@ -90,7 +91,7 @@ GO
 -- Cartoons ------------------------------------------------------------------------------------------------
 
 CREATE OR ALTER PROCEDURE dbo.GetPagedCartoon
-    @Title NVARCHAR(200), @SubjectId NVARCHAR(6), @AgeId NVARCHAR(6), @IsMovie BIT, @LanguageId SMALLINT,
+    @Title NVARCHAR(MAX), @SubjectId NVARCHAR(MAX), @AgeId NVARCHAR(MAX), @IsMovie BIT, @LanguageId SMALLINT,
     @Skip INT, @Take INT, @Qty INT OUTPUT
 AS
 BEGIN
@@ -121,7 +122,7 @@ GO
 
 -- The client's cartoon page (@UniqueId, @UserId), or any cartoon for the back office (@IsAdmin = 1, @Id).
 CREATE OR ALTER PROCEDURE dbo.GetCartoonById
-    @UniqueId NVARCHAR(6) = NULL, @UserId INT = NULL, @IsAdmin BIT = 0, @Id INT = NULL
+    @UniqueId NVARCHAR(MAX) = NULL, @UserId INT = NULL, @IsAdmin BIT = 0, @Id INT = NULL
 AS
 BEGIN
     SET NOCOUNT ON;
@@ -171,7 +172,7 @@ END
 GO
 
 CREATE OR ALTER PROCEDURE dbo.InsertViewerLog
-    @CartoonId NVARCHAR(6), @UserId INT
+    @CartoonId NVARCHAR(MAX), @UserId INT
 AS
 BEGIN
     SET NOCOUNT ON;
@@ -181,7 +182,7 @@ END
 GO
 
 CREATE OR ALTER PROCEDURE dbo.UpdateCartoonBookmark
-    @UniqueId NVARCHAR(6), @UserId INT, @Status BIT OUTPUT
+    @UniqueId NVARCHAR(MAX), @UserId INT, @Status BIT OUTPUT
 AS
 BEGIN
     SET NOCOUNT ON;
@@ -196,7 +197,7 @@ END
 GO
 
 CREATE OR ALTER PROCEDURE dbo.UpdateRateCartoon
-    @UniqueId NVARCHAR(6), @UserId INT, @Rate DECIMAL(10, 2), @AvgRate DECIMAL(10, 2) OUTPUT
+    @UniqueId NVARCHAR(MAX), @UserId INT, @Rate DECIMAL(10, 2), @AvgRate DECIMAL(10, 2) OUTPUT
 AS
 BEGIN
     SET NOCOUNT ON;
@@ -233,7 +234,7 @@ END
 GO
 
 CREATE OR ALTER PROCEDURE dbo.VoucherValidation
-    @Voucher NVARCHAR(100), @PlanId INT = NULL, @UserId INT = NULL,
+    @Voucher NVARCHAR(MAX), @PlanId INT = NULL, @UserId INT = NULL,
     @VoucherId INT OUTPUT, @VoucherPlanId INT OUTPUT
 AS
 BEGIN
@@ -269,7 +270,7 @@ GO
 -- Back-office catalogue ------------------------------------------------------------------------------------
 
 CREATE OR ALTER PROCEDURE dbo.IsValidAgeUniqueId
-    @UniqueId NVARCHAR(6), @IsValid BIT OUTPUT
+    @UniqueId NVARCHAR(MAX), @IsValid BIT OUTPUT
 AS
 BEGIN
     SET NOCOUNT ON;
@@ -278,7 +279,7 @@ END
 GO
 
 CREATE OR ALTER PROCEDURE dbo.IsValidSubjectUniqueId
-    @UniqueId NVARCHAR(6), @IsValid BIT OUTPUT
+    @UniqueId NVARCHAR(MAX), @IsValid BIT OUTPUT
 AS
 BEGIN
     SET NOCOUNT ON;
@@ -287,7 +288,7 @@ END
 GO
 
 CREATE OR ALTER PROCEDURE dbo.IsValidCartoonUniqueId
-    @UniqueId NVARCHAR(6), @IsValid BIT OUTPUT
+    @UniqueId NVARCHAR(MAX), @IsValid BIT OUTPUT
 AS
 BEGIN
     SET NOCOUNT ON;
@@ -296,7 +297,7 @@ END
 GO
 
 CREATE OR ALTER PROCEDURE dbo.GetTagByUsed
-    @Name NVARCHAR(200)
+    @Name NVARCHAR(MAX)
 AS
 BEGIN
     SET NOCOUNT ON;
@@ -335,7 +336,7 @@ GO
 
 -- The users GetPagedUser and GetPagedUserCount list: not exited, every given filter, admins only for an admin.
 CREATE OR ALTER FUNCTION dbo.FilteredUsers
-    (@Name NVARCHAR(200), @Mobile NVARCHAR(20), @HasPlan BIT, @ExpireDateFrom DATETIME2, @ExpireDateTo DATETIME2, @RoleId INT, @IsAdmin BIT)
+    (@Name NVARCHAR(MAX), @Mobile NVARCHAR(MAX), @HasPlan BIT, @ExpireDateFrom DATETIME2, @ExpireDateTo DATETIME2, @RoleId INT, @IsAdmin BIT)
 RETURNS TABLE
 AS
 RETURN
@@ -354,7 +355,7 @@ RETURN
 GO
 
 CREATE OR ALTER PROCEDURE dbo.GetPagedUserCount
-    @Name NVARCHAR(200), @Mobile NVARCHAR(20), @HasPlan BIT, @ExpireDateFrom DATETIME2, @ExpireDateTo DATETIME2, @RoleId INT,
+    @Name NVARCHAR(MAX), @Mobile NVARCHAR(MAX), @HasPlan BIT, @ExpireDateFrom DATETIME2, @ExpireDateTo DATETIME2, @RoleId INT,
     @IsAdmin BIT, @Qty INT OUTPUT
 AS
 BEGIN
@@ -364,7 +365,7 @@ END
 GO
 
 CREATE OR ALTER PROCEDURE dbo.GetPagedUser
-    @Name NVARCHAR(200), @Mobile NVARCHAR(20), @HasPlan BIT, @ExpireDateFrom DATETIME2, @ExpireDateTo DATETIME2, @RoleId INT,
+    @Name NVARCHAR(MAX), @Mobile NVARCHAR(MAX), @HasPlan BIT, @ExpireDateFrom DATETIME2, @ExpireDateTo DATETIME2, @RoleId INT,
     @IsAdmin BIT, @Skip INT, @Take INT
 AS
 BEGIN
@@ -404,7 +405,7 @@ CREATE OR ALTER PROCEDURE dbo.GetRemainingDaysPlan
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT up.UserId, up.ExpireDate, DATEDIFF(SECOND, GETDATE(), up.ExpireDate) / 86400 AS DaysLeft, u.Mobile
+    SELECT up.UserId, up.ExpireDate, DATEDIFF(MINUTE, GETDATE(), up.ExpireDate) / 1440 AS DaysLeft, u.Mobile
     FROM dbo.UserPlan up JOIN dbo.[User] u ON u.Id = up.UserId
     WHERE up.ExpireDate = (SELECT MAX(ExpireDate) FROM dbo.UserPlan WHERE UserId = up.UserId)
       AND up.ExpireDate > GETDATE() AND up.ExpireDate <= DATEADD(DAY, @DaysLeft, GETDATE())
@@ -413,7 +414,7 @@ END
 GO
 
 CREATE OR ALTER PROCEDURE dbo.GetPagedUserTransaction
-    @UserId INT, @IsVerified BIT, @CardNumber NVARCHAR(50), @FromDate DATETIME2, @ToDate DATETIME2, @Skip INT, @Take INT,
+    @UserId INT, @IsVerified BIT, @CardNumber NVARCHAR(MAX), @FromDate DATETIME2, @ToDate DATETIME2, @Skip INT, @Take INT,
     @Qty INT OUTPUT
 AS
 BEGIN

@@ -5,7 +5,7 @@ namespace PelteRia.ViewModels.User;
 public class UserProfileViewModel
 {
     public string Name { get; set; }
-    public DateTime BirthDate { get; set; }
+    public DateTime? BirthDate { get; set; }
     public string Mobile { get; set; }
     public Gender Gender { get; set; }
     public int RemainingDays { get; set; }

@@ -7,7 +7,7 @@ public class Sp_GetProfile
 {
     public string Name { get; set; } = null!;
 
-    public DateTime BirthDate { get; set; }
+    public DateTime? BirthDate { get; set; }
 
     public string Mobile { get; set; } = null!;
 
