@@ -6,7 +6,7 @@ using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn;
 
-public sealed class ProcedureCall
+internal sealed class ProcedureCall
 {
     private readonly SqliteCommand _command;
     private readonly Dictionary<string, DbParameter> _arguments;
@@ -50,7 +50,15 @@ public sealed class ProcedureCall
 
     public DbDataReader Rows(string sql, params object?[] values) => Sql(sql, values).ExecuteReader();
 
-    public int Run(string sql, params object?[] values) => Sql(sql, values).ExecuteNonQuery();
+    public int Run(string sql, params object?[] values)
+    {
+        using var command = Sql(sql, values);
+        return command.ExecuteNonQuery();
+    }
 
-    public object? Scalar(string sql, params object?[] values) => Sql(sql, values).ExecuteScalar() is var value and not DBNull ? value : null;
+    public object? Scalar(string sql, params object?[] values)
+    {
+        using var command = Sql(sql, values);
+        return command.ExecuteScalar() is var value and not DBNull ? value : null;
+    }
 }
