@@ -3,14 +3,13 @@ using Microsoft.EntityFrameworkCore;
 using System.Net.Http.Json;
 using System.Text.Json;
 using PelteRia.Entities.Model;
+using static PelteRia.Tests.ApiFixture;
 
 namespace PelteRia.Tests;
 
 [Collection("api")]
 public class AccountTests(ApiFixture api)
 {
-    private static async Task<JsonElement> Json(HttpResponseMessage response) => await response.Content.ReadFromJsonAsync<JsonElement>();
-
     [Fact]
     public async Task Register_AddsAnInactiveUserAndTextsTheCode()
     {

@@ -72,6 +72,8 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
         return client;
     }
 
+    public static async Task<JsonElement> Json(HttpResponseMessage response) => await response.Content.ReadFromJsonAsync<JsonElement>();
+
     public static Task<HttpResponseMessage> Register(HttpClient client, string mobile, string? referrerCode = null, string route = "user/register") =>
         client.PostAsJsonAsync("api/Account/" + route,
             new { name = "Sara " + mobile, mobile, birthDate = "2018-03-21", gender = 2, referrerCode });
@@ -94,7 +96,7 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
         (await Register(client, mobile, referrerCode)).EnsureSuccessStatusCode();
         var response = await client.PostAsJsonAsync("api/Account/user/token/verify", new { mobile, token = int.Parse(await Sms(mobile)) });
         response.EnsureSuccessStatusCode();
-        return (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("data").GetString()!;
+        return (await Json(response)).GetProperty("data").GetString()!;
     }
 
     public static string NewId() => Guid.NewGuid().ToString("N")[..6];

@@ -2,14 +2,13 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using PelteRia.Entities.Model;
+using static PelteRia.Tests.ApiFixture;
 
 namespace PelteRia.Tests;
 
 [Collection("api")]
 public class CartoonTests(ApiFixture api)
 {
-    private static async Task<JsonElement> Json(HttpResponseMessage response) => await response.Content.ReadFromJsonAsync<JsonElement>();
-
     private static string[] Ids(JsonElement list) => list.EnumerateArray().Select(x => x.GetProperty("id").GetString()!).ToArray();
 
     [Fact]

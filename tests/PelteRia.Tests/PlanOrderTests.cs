@@ -6,14 +6,13 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PelteRia.Entities.Model;
 using StandInHosts;
+using static PelteRia.Tests.ApiFixture;
 
 namespace PelteRia.Tests;
 
 [Collection("api")]
 public class PlanOrderTests(ApiFixture api)
 {
-    private static async Task<JsonElement> Json(HttpResponseMessage response) => await response.Content.ReadFromJsonAsync<JsonElement>();
-
     private string AddVoucher(Plan plan, int amount, bool isPercentage = true, int validCountPerUser = 1, int daysLeft = 10) => api.Db(db =>
     {
         var voucher = new Voucher { Name = "Voucher", Code = ApiFixture.NewId(), CreateDate = DateTime.Now };
