@@ -7,5 +7,6 @@ dotnet build PelteRia.sln
 dotnet stubs/StandInHosts/bin/Debug/net10.0/StandInHosts.dll --urls http://127.0.0.1:5080 --RecaptchaSecret stand-in-secret \
     --ArvanVideos stubs/StandInHosts/arvan-videos.json --FetchKey stand-in-fetch-key --DownloadFolder 001_Controllers/wwwroot &
 trap 'kill $!' EXIT
-cd 001_Controllers
-ASPNETCORE_ENVIRONMENT=StandIn dotnet bin/Debug/net10.0/PelteRia.ClientApi.dll
+# The API runs from here, not from 001_Controllers: the files it writes relative to its working directory (the
+# database, the sitemaps' e:\sitemap outside Production) stay out of the project folder that dotnet build reads.
+ASPNETCORE_ENVIRONMENT=StandIn dotnet 001_Controllers/bin/Debug/net10.0/PelteRia.ClientApi.dll --contentRoot "$PWD/001_Controllers"

@@ -53,7 +53,6 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
                 ["DownloadHostSetting:BaseUrl"] = HostsUrl.TrimEnd('/'),
                 ["DownloadHostSetting:FetchKey"] = "test-fetch-key",
                 ["SiteSettings:SitemapPath"] = Path.Combine(Folder, "sitemap"),
-                ["SiteSettings:VideoSetting:WatermarkPath"] = Path.Combine(context.HostingEnvironment.ContentRootPath, "wwwroot", "watermarks"),
             }));
         builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, RemoteAddressFilter>());
     }

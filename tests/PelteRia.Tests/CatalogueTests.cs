@@ -1,4 +1,5 @@
 using System.Data;
+using System.Net;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Data.SqlClient;
 using PelteRia.Entities.Model;
@@ -197,7 +198,7 @@ public class CatalogueTests(ApiFixture api)
         Assert.Equal((false, "First slide"), (first.IsActive, first.Name));
         Assert.True(Saved(first.ImageLargePath) && Saved(first.ImageSmallPath));
         Assert.Equal(("First!", null, cartoon.Title), (edited.Name, edited.Url, edited.CartoonName));
-        Assert.True(Saved(edited.ImageMediumPath));
+        Assert.Equal(HttpStatusCode.OK, (await api.Client().GetAsync(edited.ImageMediumPath)).StatusCode);
         var active = await slides.Get();
         Assert.Equal(new[] { "https://www.kidsvideos.example/b", null }, active.Select(x => x.Url));
         Assert.Equal(cartoon.UniqueId, active[1].CartoonId);

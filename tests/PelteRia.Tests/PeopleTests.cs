@@ -45,7 +45,8 @@ public class PeopleTests(ApiFixture api)
         };
 
         vouchers.Add(voucher);
-        var id = vouchers.GetPaged(new VoucherListQueryModel { Page = 1, PageSize = 10 }).Items.Single(x => x.Code == code).Id;
+        var id = vouchers.GetPaged(new VoucherListQueryModel { Page = 1, PageSize = 1 }).Items.Single(x => x.Code == code).Id;
+        Assert.DoesNotContain(vouchers.GetPaged(new VoucherListQueryModel { Page = 2, PageSize = 1 }).Items, x => x.Id == id);
         var read = vouchers.GetById(id);
         Assert.Equal(("Spring", 15, 3), (read.Name, read.Amount, read.ValidCountPerUser));
         Assert.Equal(new[] { first.Id, second.Id }, read.PlanIds.Order());
@@ -94,7 +95,8 @@ public class PeopleTests(ApiFixture api)
         await reports.SetSeen(stored.Id);
         var reviewed = (await reports.GetPagedReport(new ReportQueryDto { Page = 1, PageSize = 1 })).Items.Single();
         Assert.Equal(("Fixed", "کاربر مدیر", true), (reviewed.ReviewDescription, reviewed.ReviewerDisplayName, reviewed.IsSeen));
-        Assert.Contains(await reports.GetSatraReport(1, 10), x => x.Description == "It is silent");
+        Assert.Equal("It is silent", Assert.Single(await reports.GetSatraReport(1, 1)).Description);
+        Assert.DoesNotContain(await reports.GetSatraReport(2, 1), x => x.Description == "It is silent");
         await reports.SetStatus(type.Id);
         Assert.DoesNotContain(await reports.GetUserReportType(), x => x.Id == type.Id);
     }

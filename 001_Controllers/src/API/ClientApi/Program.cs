@@ -1,6 +1,7 @@
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.Cors.Infrastructure;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
@@ -79,6 +80,9 @@ services.AddOptions<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme)
             ClockSkew = TimeSpan.Zero
         });
 services.AddAuthorization();
+services.AddCors();
+services.AddOptions<CorsOptions>().Configure<IOptions<SiteSettings>>((options, site) => options.AddDefaultPolicy(policy =>
+    policy.WithOrigins(site.Value.AllowOriginUrl).AllowAnyHeader().AllowAnyMethod().AllowCredentials()));
 services.AddControllers();
 services.AddSignalR();
 
@@ -129,6 +133,8 @@ using (var scope = app.Services.CreateScope())
     scope.ServiceProvider.GetRequiredService<IDbInitializerService>().SeedData();
 }
 
+app.UseStaticFiles();
+app.UseCors();
 app.UseAuthentication();
 app.UseAuthorization();
 app.MapControllers();

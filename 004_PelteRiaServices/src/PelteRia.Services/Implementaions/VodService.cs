@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Options;
 using PelteRia.Services.Interfaces;
 using PelteRia.ViewModels;
@@ -14,9 +15,11 @@ namespace PelteRia.Services.Implementaions
     {
         private readonly IOptionsSnapshot<SiteSettings> _siteSetting;
         private readonly HttpClient _httpClient;
+        private readonly IWebHostEnvironment _env;
 
-        public VodService(IOptionsSnapshot<SiteSettings> siteSetting, IHttpClientFactory httpClientFactory)
+        public VodService(IOptionsSnapshot<SiteSettings> siteSetting, IHttpClientFactory httpClientFactory, IWebHostEnvironment env)
         {
+            _env = env;
             _siteSetting = siteSetting;
             _httpClient = httpClientFactory.CreateClient("vodservice");
         }
@@ -31,7 +34,7 @@ namespace PelteRia.Services.Implementaions
         public List<WatermarkViewModel> AddWaterMark(string channelId)
         {
             var watermarks = new List<WatermarkViewModel>();
-            foreach (var path in Directory.GetFiles(_siteSetting.Value.VideoSetting.WatermarkPath))
+            foreach (var path in Directory.GetFiles(Path.Combine(_env.ContentRootPath, _siteSetting.Value.VideoSetting.WatermarkPath)))
             {
                 using var content = new MultipartFormDataContent
                 {

@@ -90,6 +90,7 @@ namespace PelteRia.Services.Implementaions
             result.TotalItems = query.Count();
             result.Items = query
                 .OrderByDescending(x => x.CreateDate)
+                .Skip((viewModel.Page - 1) * viewModel.PageSize).Take(viewModel.PageSize)
                 .Select(x => new VoucherListDto
                 {
                     Id = x.Id,

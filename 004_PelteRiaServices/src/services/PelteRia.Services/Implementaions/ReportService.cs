@@ -192,7 +192,7 @@ public class ReportService : IReportService
     }
 
     public async Task<List<SatraReportDto>> GetSatraReport(int page, int pageSize) =>
-        await _report.AsNoTracking().Include(x => x.Video).OrderByDescending(x => x.Id).Select(x =>
+        await _report.AsNoTracking().Include(x => x.Video).OrderByDescending(x => x.Id).Skip((page - 1) * pageSize).Take(pageSize).Select(x =>
             new SatraReportDto
             {
                 VideoTitle = x.Video.Title.Trim(),
