@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")/.."
 dotnet build PelteRia.sln
-dotnet stubs/StandInHosts/bin/Debug/net10.0/StandInHosts.dll --urls http://127.0.0.1:5080 --RecaptchaSecret stand-in-secret \
+dotnet stubs/StandInHosts/bin/Debug/net10.0/StandInHosts.dll --urls http://127.0.0.1:5080 --RecaptchaSecret stand-in-secret --ArvanApiKey stand-in-arvan-key \
     --ArvanVideos stubs/StandInHosts/arvan-videos.json --FetchKey stand-in-fetch-key --DownloadFolder 001_Controllers/wwwroot &
 trap 'kill $!' EXIT
 # The API runs from here, not from 001_Controllers: the files it writes relative to its working directory (the

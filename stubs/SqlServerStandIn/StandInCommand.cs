@@ -8,13 +8,15 @@ using System.Diagnostics.CodeAnalysis;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
+using Microsoft.EntityFrameworkCore.Infrastructure;
 
 namespace SqlServerStandIn;
 
 public static class StandInExtensions
 {
     public static DbContextOptionsBuilder UseSqlServerStandIn(this DbContextOptionsBuilder options, string connectionString) =>
-        options.UseSqlite(connectionString).AddInterceptors(new StandInInterceptor());
+        options.UseSqlite(connectionString).ReplaceService<IModelCustomizer, CaseInsensitiveModel>()
+            .AddInterceptors(new StandInInterceptor(), new CaseInsensitiveInstr());
 }
 
 internal sealed class StandInInterceptor : DbCommandInterceptor

@@ -1,6 +1,6 @@
 // Stand-in for the Arvan VOD API (see README): the channels and watermarks made through it, and the channels and
 // videos of the JSON file named at its start (--ArvanVideos: [{ "id", "title", "videos": [Arvan video objects] }]),
-// listed page by page as Arvan lists them.
+// listed page by page as Arvan lists them. It takes the key it is started with (--ArvanApiKey) and answers 401 to any other.
 using System.Collections.Concurrent;
 using System.Text.Json;
 
@@ -23,7 +23,7 @@ public static class Arvan
             ? JsonSerializer.Deserialize<List<FileChannel>>(System.IO.File.ReadAllText(path))!
             : new();
         var vod = app.MapGroup("vod/2.0").AddEndpointFilter((context, next) =>
-            context.HttpContext.Request.Headers.Authorization.ToString().StartsWith("Apikey ")
+            app.Configuration["ArvanApiKey"] is { Length: > 0 } key && context.HttpContext.Request.Headers.Authorization == "Apikey " + key
                 ? next(context)
                 : ValueTask.FromResult<object?>(Results.Json(new { message = "Unauthenticated." }, statusCode: 401)));
 

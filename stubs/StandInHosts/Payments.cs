@@ -13,8 +13,9 @@ public static class Payments
 
     public record IdPayVerify(string id, long order_id);
 
-    public class Payment(string id, long orderId, long amount, string callback)
+    public class Payment(string gateway, string id, long orderId, long amount, string callback)
     {
+        public string Gateway { get; } = gateway;
         public string Id { get; } = id;
         public long OrderId { get; } = orderId;
         public long Amount { get; } = amount;
@@ -33,17 +34,17 @@ public static class Payments
     {
         app.MapPost("v1.1/payment", (Request request, HttpRequest http) =>
         {
-            var payment = Create(request.order_id!.Value, request.amount, request.callback!);
+            var payment = Create("IdPay", request.order_id!.Value, request.amount, request.callback!);
             return Results.Json(new { id = payment.Id, link = $"{http.Scheme}://{http.Host}/p/ws/{payment.Id}" });
         });
         app.MapPost("v1.1/payment/verify", (IdPayVerify request) =>
-            All.TryGetValue(request.id, out var p) && p.OrderId == request.order_id && Verify(p)
+            Find("IdPay", request.id) is { } p && p.OrderId == request.order_id && Verify(p)
                 ? Results.Json(new { status = 100, track_id = p.TrackId, id = p.Id, order_id = p.OrderId, amount = p.Amount })
                 : Results.Json(new { error_code = 53, error_message = "The payment was not confirmed." }, statusCode: 405));
 
         app.MapPost("api/v3/send", (Request request) =>
-            Results.Json(new { status = 1, token = Create(long.Parse(request.factorNumber!), request.amount, request.callback_url!).Id }));
-        app.MapPost("api/v3/transaction", (Token request) => All.TryGetValue(request.token, out var p)
+            Results.Json(new { status = 1, token = Create("Vandar", long.Parse(request.factorNumber!), request.amount, request.callback_url!).Id }));
+        app.MapPost("api/v3/transaction", (Token request) => Find("Vandar", request.token) is { } p
             ? Results.Json(new
             {
                 status = 1, amount = p.Amount.ToString(), factorNumber = p.OrderId.ToString(), transId = p.TrackId,
@@ -52,21 +53,26 @@ public static class Payments
             })
             : Results.Json(new { status = 0, errors = new[] { "No such token." } }));
         app.MapPost("api/v3/verify", (Token request) =>
-            Results.Json(new { status = All.TryGetValue(request.token, out var p) && Verify(p) ? 1 : 0 }));
+            Results.Json(new { status = Find("Vandar", request.token) is { } p && Verify(p) ? 1 : 0 }));
 
         // The pages a payer is sent to: they take no money and return the payer, unpaid, to the shop.
-        app.MapGet("p/ws/{id}", (string id) => Page(All[id], $"""
-            <form method="post" action="{All[id].Callback}"><input type="hidden" name="status" value="1">
-            <input type="hidden" name="id" value="{id}"><input type="hidden" name="order_id" value="{All[id].OrderId}">
-            <input type="hidden" name="amount" value="{All[id].Amount}"><button>Return to the shop</button></form>
+        app.MapGet("p/ws/{id}", (string id) => Find("IdPay", id) is not { } p ? Results.NotFound() : Page(p, $"""
+            <form method="post" action="{p.Callback}"><input type="hidden" name="status" value="{(p.Paid ? 10 : 1)}">
+            <input type="hidden" name="track_id" value="{p.TrackId}"><input type="hidden" name="id" value="{id}">
+            <input type="hidden" name="order_id" value="{p.OrderId}"><input type="hidden" name="amount" value="{p.Amount}">
+            <input type="hidden" name="card_no" value="603799******1234">
+            <input type="hidden" name="date" value="{new DateTimeOffset(p.CreatedAt).ToUnixTimeSeconds()}"><button>Return to the shop</button></form>
             """));
-        app.MapGet("v3/{token}", (string token) =>
-            Page(All[token], $"""<a href="{All[token].Callback}?token={token}&payment_status=FAILED">Return to the shop</a>"""));
+        app.MapGet("v3/{token}", (string token) => Find("Vandar", token) is not { } p ? Results.NotFound() :
+            Page(p, $"""<a href="{p.Callback}?token={token}&payment_status=FAILED">Return to the shop</a>"""));
     }
 
-    private static Payment Create(long orderId, long amount, string callback)
+    /// <summary>A payment made through that gateway: each gateway knows only its own.</summary>
+    private static Payment? Find(string gateway, string id) => All.TryGetValue(id, out var p) && p.Gateway == gateway ? p : null;
+
+    private static Payment Create(string gateway, long orderId, long amount, string callback)
     {
-        var payment = new Payment(Guid.NewGuid().ToString("N"), orderId, amount, callback);
+        var payment = new Payment(gateway, Guid.NewGuid().ToString("N"), orderId, amount, callback);
         All[payment.Id] = payment;
         Console.WriteLine($"[payment] {payment.Id}: order {orderId}, {amount} rials, unpaid");
         return payment;

@@ -30,7 +30,7 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
         Hosts = StandInHosts.Hosts.Build(new[]
         {
             "--urls", "http://127.0.0.1:0", "--RecaptchaSecret", "stand-in-secret", "--ArvanVideos", Path.Combine(Folder, "arvan-videos.json"),
-            "--FetchKey", "test-fetch-key", "--DownloadFolder", Path.Combine(Folder, "download-host")
+            "--ArvanApiKey", "stand-in-arvan-key", "--FetchKey", "test-fetch-key", "--DownloadFolder", Path.Combine(Folder, "download-host")
         });
         await Hosts.StartAsync();
         _ = Server;

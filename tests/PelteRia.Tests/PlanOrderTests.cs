@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -33,12 +34,15 @@ public class PlanOrderTests(ApiFixture api)
         return Payments.All[(await Json(response)).GetProperty("data").GetString()!.Split('/')[^1]];
     }
 
-    private Task<HttpResponseMessage> IdPayReturn(Payments.Payment payment, long? amount = null) =>
-        api.Client().PostAsync("api/v1/Order/payment/result", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["status"] = "10", ["track_id"] = payment.TrackId.ToString(), ["id"] = payment.Id, ["order_id"] = payment.OrderId.ToString(),
-            ["amount"] = (amount ?? payment.Amount).ToString(), ["card_no"] = "603799******1234"
-        }));
+    /// <summary>Posts the form of IdPay's pay page back to the API, as the payer's browser does (with another amount, if given).</summary>
+    private async Task<HttpResponseMessage> IdPayReturn(Payments.Payment payment, long? amount = null)
+    {
+        using var browser = new HttpClient();
+        var page = await browser.GetStringAsync($"{api.HostsUrl}p/ws/{payment.Id}");
+        var form = Regex.Matches(page, "name=\"(\\w+)\" value=\"([^\"]*)\"").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+        form["amount"] = (amount ?? payment.Amount).ToString();
+        return await api.Client().PostAsync("api/v1/Order/payment/result", new FormUrlEncodedContent(form));
+    }
 
     private List<UserPlan> PlansOf(Plan plan) => api.Db(db => db.Set<UserPlan>().Where(x => x.PlanId == plan.Id).OrderBy(x => x.Id).ToList());
 
@@ -108,6 +112,8 @@ public class PlanOrderTests(ApiFixture api)
         Assert.Equal(2, plans.Count);
         Assert.InRange(plans[0].ExpireDate, DateTime.Now.AddDays(29.9), DateTime.Now.AddDays(30));
         Assert.Equal(plans[0].ExpireDate.AddDays(30), plans[1].ExpireDate);
+        var transactions = await Json(await user.GetAsync("api/v1/Order/payment/transactions/page/1/size/1"));
+        Assert.Equal(again.TrackId, transactions.GetProperty("items")[0].GetProperty("trackId").GetInt64());
         Assert.Contains("IdPay month", await ApiFixture.Sms(mobile, text => text.Contains("IdPay month")));
     }
 

@@ -1,4 +1,5 @@
 using System.Text.Json;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PelteRia.Entities.Model;
@@ -58,6 +59,10 @@ public class VideoHostingTests(ApiFixture api)
         var connection = await arvan.CheckConnectionAsync();
         Assert.Equal((true, 200, false), (connection.Ok, connection.StatusCode, connection.Cached));
         Assert.True((await arvan.CheckConnectionAsync()).Cached);
+        await using var wrongKey = api.WithWebHostBuilder(builder => builder.ConfigureAppConfiguration((_, config) =>
+            config.AddInMemoryCollection(new Dictionary<string, string?> { ["SiteSettings:VodSetting:ApiKey"] = "Apikey wrong" })));
+        var refused = await wrongKey.Services.GetRequiredService<IArvanManagementService>().CheckConnectionAsync();
+        Assert.Equal((false, 401), (refused.Ok, refused.StatusCode));
     }
 
     [Fact]
@@ -83,7 +88,7 @@ public class VideoHostingTests(ApiFixture api)
         Assert.Equal(verifiedAt, summary.LastVerifiedAt);
         var videos = migration.GetVideos(new MigrationVideoQueryViewModel { CartoonId = cartoon.Id, SortBy = "status", SortDesc = true });
         Assert.Equal(new[] { "partial", "complete" }, videos.Items.Select(x => x.Status));
-        Assert.Equal(partial.Id, Assert.Single(migration.GetVideos(new MigrationVideoQueryViewModel { Search = cartoon.Title, Status = "partial" }).Items).VideoDbId);
+        Assert.Equal(partial.Id, Assert.Single(migration.GetVideos(new MigrationVideoQueryViewModel { Search = cartoon.Title.ToUpper(), Status = "partial" }).Items).VideoDbId);
 
         var host = api.HostsUrl.TrimEnd('/');
         var availability = migration.GetHostAvailability(new[] { complete.VideoId!, partial.VideoId!, "missing" });
