@@ -20,13 +20,11 @@ internal sealed class CaseInsensitiveModel(ModelCustomizerDependencies dependenc
 
 internal sealed class CaseInsensitiveInstr : DbConnectionInterceptor
 {
-    public override void ConnectionOpened(DbConnection connection, ConnectionEndEventData eventData) =>
-        ((SqliteConnection)connection).CreateFunction("instr", (string? text, string? part) =>
-            text == null || part == null ? (int?)null : text.IndexOf(part, StringComparison.OrdinalIgnoreCase) + 1, isDeterministic: true);
-
-    public override Task ConnectionOpenedAsync(DbConnection connection, ConnectionEndEventData eventData, CancellationToken cancellationToken = default)
+    // Registered once on the new connection, which applies it each time it opens.
+    public override DbConnection ConnectionCreated(ConnectionCreatedEventData eventData, DbConnection result)
     {
-        ConnectionOpened(connection, eventData);
-        return Task.CompletedTask;
+        ((SqliteConnection)result).CreateFunction("instr", (string? text, string? part) =>
+            text == null || part == null ? (int?)null : text.IndexOf(part, StringComparison.OrdinalIgnoreCase) + 1, isDeterministic: true);
+        return result;
     }
 }

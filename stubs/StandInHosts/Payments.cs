@@ -28,6 +28,9 @@ public static class Payments
 
     public static readonly ConcurrentDictionary<string, Payment> All = new();
 
+    /// <summary>The masked card number the gateways return for every payer.</summary>
+    private const string CardNumber = "603799******1234";
+
     public static void MarkPaid(string id) => All[id].Paid = true;
 
     public static void Map(WebApplication app)
@@ -48,7 +51,7 @@ public static class Payments
             ? Results.Json(new
             {
                 status = 1, amount = p.Amount.ToString(), factorNumber = p.OrderId.ToString(), transId = p.TrackId,
-                refnumber = p.Paid ? p.TrackId.ToString() : null, cardNumber = p.Paid ? "603799******1234" : null,
+                refnumber = p.Paid ? p.TrackId.ToString() : null, cardNumber = p.Paid ? CardNumber : null,
                 paymentDate = p.CreatedAt.ToString("yyyy-MM-dd HH:mm:ss")
             })
             : Results.Json(new { status = 0, errors = new[] { "No such token." } }));
@@ -60,7 +63,7 @@ public static class Payments
             <form method="post" action="{p.Callback}"><input type="hidden" name="status" value="{(p.Paid ? 10 : 1)}">
             <input type="hidden" name="track_id" value="{p.TrackId}"><input type="hidden" name="id" value="{id}">
             <input type="hidden" name="order_id" value="{p.OrderId}"><input type="hidden" name="amount" value="{p.Amount}">
-            <input type="hidden" name="card_no" value="603799******1234">
+            <input type="hidden" name="card_no" value="{CardNumber}">
             <input type="hidden" name="date" value="{new DateTimeOffset(p.CreatedAt).ToUnixTimeSeconds()}"><button>Return to the shop</button></form>
             """));
         app.MapGet("v3/{token}", (string token) => Find("Vandar", token) is not { } p ? Results.NotFound() :

@@ -40,7 +40,8 @@ public class PlanOrderTests(ApiFixture api)
         using var browser = new HttpClient();
         var page = await browser.GetStringAsync($"{api.HostsUrl}p/ws/{payment.Id}");
         var form = Regex.Matches(page, "name=\"(\\w+)\" value=\"([^\"]*)\"").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
-        form["amount"] = (amount ?? payment.Amount).ToString();
+        if (amount != null)
+            form["amount"] = amount.Value.ToString();
         return await api.Client().PostAsync("api/v1/Order/payment/result", new FormUrlEncodedContent(form));
     }
 
