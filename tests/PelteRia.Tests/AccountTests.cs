@@ -38,10 +38,10 @@ public class AccountTests(ApiFixture api)
     [Fact]
     public async Task Login_TextsACodeOnceWhileItIsLive()
     {
-        var mobile = ApiFixture.NewMobile();
-        await api.SignIn(mobile);
         foreach (var route in new[] { "user/login", "mobile/user/login" })
         {
+            var mobile = ApiFixture.NewMobile();
+            await api.SignIn(mobile);
             var client = api.Client();
             var unknown = await client.PostAsJsonAsync("api/Account/" + route, new { mobile = ApiFixture.NewMobile() });
             Assert.Equal(432, (int)unknown.StatusCode);
@@ -49,7 +49,7 @@ public class AccountTests(ApiFixture api)
             var first = await client.PostAsJsonAsync("api/Account/" + route, new { mobile });
             var second = await client.PostAsJsonAsync("api/Account/" + route, new { mobile });
 
-            Assert.Equal(route == "user/login" ? HttpStatusCode.Created : HttpStatusCode.OK, first.StatusCode);
+            Assert.Equal(HttpStatusCode.Created, first.StatusCode);
             Assert.Equal(HttpStatusCode.OK, second.StatusCode);
             Assert.InRange((await Json(second)).GetProperty("data").GetInt32(), 1, 120);
         }
@@ -135,5 +135,15 @@ public class AccountTests(ApiFixture api)
         Assert.Equal(new[] { HttpStatusCode.Created, HttpStatusCode.Created, HttpStatusCode.Created, HttpStatusCode.TooManyRequests },
             statuses.Take(4));
         Assert.Equal(Enumerable.Repeat((HttpStatusCode)432, 5).Append(HttpStatusCode.TooManyRequests), statuses.Skip(4));
+
+        foreach (var route in new[] { "mobile/user/register", "mobile/user/login", "mobile/user/token/resend", "mobile/user/token/verify" })
+        {
+            var other = ApiFixture.NewMobile();
+            var codes = new List<HttpStatusCode>();
+            for (var i = 0; i < 4; i++)
+                codes.Add((await ApiFixture.Register(api.Client(), other, route: route)).StatusCode);
+            Assert.DoesNotContain(HttpStatusCode.TooManyRequests, codes.Take(3));
+            Assert.Equal(HttpStatusCode.TooManyRequests, codes[3]);
+        }
     }
 }

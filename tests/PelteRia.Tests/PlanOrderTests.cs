@@ -138,7 +138,8 @@ public class PlanOrderTests(ApiFixture api)
 
             var paid = await Order(user, plan.Id);
             Payments.MarkPaid(paid.Id);
-            Assert.Contains("isdone=true", (await Return(paid.Id)).Headers.Location!.ToString());
+            Assert.EndsWith("isdone=true&trackingcode=" + paid.TrackId, (await Return(paid.Id)).Headers.Location!.ToString());
+            Assert.Equal(paid.TrackId.ToString(), api.Db(db => db.Set<PaymentResult>().Single(x => x.TransId == paid.TrackId.ToString()).TrackingCode));
             Assert.Single(PlansOf(plan));
             Assert.Contains("Vandar month", await ApiFixture.Sms(mobile, text => text.Contains("Vandar month")));
         }

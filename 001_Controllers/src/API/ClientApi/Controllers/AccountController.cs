@@ -93,6 +93,9 @@ namespace PelteRia.ClientApi.Controllers
             if (!IranCodesUtils.IsValidIranianMobileNumber(viewModel.Mobile))
                 return BadRequest(new ApiResult<string>("شماره موبایل وارد شده نامعتبر است."));
 
+            if (IsRateLimitExceeded("register", viewModel.Mobile))
+                return StatusCode(429, new ApiResult<string>("تعداد درخواست بیش از حد مجاز است. لطفا بعدا تلاش کنید."));
+
             var token = _mobileTokenService.CreateToken();
 
             if (_usersService.IsExistsUser(viewModel.Mobile))
@@ -151,6 +154,9 @@ namespace PelteRia.ClientApi.Controllers
             if (!IranCodesUtils.IsValidIranianMobileNumber(viewModel.Mobile))
                 return BadRequest(new ApiResult<string>("شماره وارد شده نامعتبر است."));
 
+            if (IsRateLimitExceeded("login", viewModel.Mobile))
+                return StatusCode(429, new ApiResult<string>("تعداد درخواست بیش از حد مجاز است. لطفا بعدا تلاش کنید."));
+
             if (!_usersService.IsExistsUser(viewModel.Mobile))
                 return StatusCode(432, new ApiResult<string>("کاربری با این مشخصات وجود ندارد."));
 
@@ -201,6 +207,9 @@ namespace PelteRia.ClientApi.Controllers
 
             if (!IranCodesUtils.IsValidIranianMobileNumber(viewModel.Mobile))
                 return BadRequest(new ApiResult<string>("شماره وارد شده نامعتبر است."));
+
+            if (IsRateLimitExceeded("token-resend", viewModel.Mobile))
+                return StatusCode(429, new ApiResult<string>("تعداد درخواست بیش از حد مجاز است. لطفا بعدا تلاش کنید."));
 
             if (!_usersService.IsExistsUser(viewModel.Mobile, true))
                 return BadRequest(new ApiResult<string>("کاربری با این مشخصات وجود ندارد."));
@@ -259,6 +268,9 @@ namespace PelteRia.ClientApi.Controllers
 
             if (!IranCodesUtils.IsValidIranianMobileNumber(viewModel.Mobile))
                 return BadRequest(new ApiResult<string>("شماره وارد شده نامعتبر است."));
+
+            if (IsRateLimitExceeded("token-verify", viewModel.Mobile))
+                return StatusCode(429, new ApiResult<string>("تعداد درخواست بیش از حد مجاز است. لطفا بعدا تلاش کنید."));
 
             var (isValid, trafficOwnerReferrerId, trafficVisitorReferrerId) = _mobileTokenService.TokenValidation(viewModel.Mobile, viewModel.Token);
             if (!isValid)

@@ -119,7 +119,7 @@ namespace PelteRia.ClientApi.Controllers
             viewModel.transId = result.transId;
             viewModel.status = result.status;
             viewModel.refnumber = result.refnumber;
-            viewModel.trackingCode = result.cardNumber;
+            viewModel.trackingCode = result.transId.ToString();
             viewModel.cardNumber = result.cardNumber;
             viewModel.paymentDate = result.paymentDate;
 
