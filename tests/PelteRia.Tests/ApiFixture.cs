@@ -53,6 +53,7 @@ public class ApiFixture : WebApplicationFactory<Program>, IAsyncLifetime
                 ["DownloadHostSetting:BaseUrl"] = HostsUrl.TrimEnd('/'),
                 ["DownloadHostSetting:FetchKey"] = "test-fetch-key",
                 ["SiteSettings:SitemapPath"] = Path.Combine(Folder, "sitemap"),
+                ["SiteSettings:AdminPassword"] = "admin-test-password",
             }));
         builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, RemoteAddressFilter>());
     }

@@ -12,7 +12,9 @@ using PelteRia.ViewModels.SlideShow;
 using PelteRia.ViewModels.Subject;
 using PelteRia.ViewModels.Tag;
 using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.Formats;
 using SixLabors.ImageSharp.Formats.Jpeg;
+using SixLabors.ImageSharp.Formats.Png;
 using SixLabors.ImageSharp.PixelFormats;
 using Age = PelteRia.Entities.Model.Age;
 
@@ -21,10 +23,12 @@ namespace PelteRia.Tests;
 [Collection("api")]
 public class CatalogueTests(ApiFixture api)
 {
-    private static string Jpeg()
+    private static string Jpeg() => Picture(JpegFormat.Instance);
+
+    private static string Picture(IImageFormat format)
     {
         using var image = new Image<Rgba32>(4, 4);
-        return image.ToBase64String(JpegFormat.Instance);
+        return image.ToBase64String(format);
     }
 
     private static IFormFile Upload(string name)
@@ -45,10 +49,11 @@ public class CatalogueTests(ApiFixture api)
         ages.Add(new AgeViewModel { Name = name + " ", Title = " 3-5", Description = "Small", Image = Jpeg() });
         var age = ages.Get(name, "3-5");
         var row = api.Db(db => db.Set<Age>().Single(x => x.Id == age.Id));
-        ages.Edit(new AgeViewModel { Id = age.Id, Name = name + "!", Title = "3-6", Description = "Small ones" });
+        ages.Edit(new AgeViewModel { Id = age.Id, Name = name + "!", Title = "3-6", Description = "Small ones", Image = Picture(PngFormat.Instance) });
 
         Assert.Equal((1, true, 6), (row.UserId, row.IsActive, row.UniqueId.Length));
         Assert.True(Saved(row.ImagePath));
+        Assert.True(Saved(api.Db(db => db.Set<Age>().Single(x => x.Id == age.Id).ImagePath)));
         Assert.Equal((name + "!", "Small ones"), (ages.GetById(age.Id).Name, ages.GetById(age.Id).Description));
         Assert.Null(ages.Get(name + "!", "3-6", age.Id));
         Assert.Contains(ages.GetPagedAge(new AgeQueryViewModel { Page = 1, PageSize = 1000 }).Items, x => x.Id == age.Id);
@@ -68,7 +73,7 @@ public class CatalogueTests(ApiFixture api)
 
         subjects.Add(new SubjectViewModel { Name = name, Title = "Animals", Image = Jpeg() });
         var subject = subjects.GetByName(name, "Animals");
-        subjects.Edit(new SubjectViewModel { Id = subject.Id, Name = name + "!", Title = "Animals!", Description = "All of them" });
+        subjects.Edit(new SubjectViewModel { Id = subject.Id, Name = name + "!", Title = "Animals!", Description = "All of them", Image = Picture(PngFormat.Instance) });
         api.Db(db => db.Add(new VideoSubject { VideoId = cartoon.Video.First().Id, SubjectId = subject.Id }).Context.SaveChanges());
 
         Assert.Equal("All of them", subjects.GetById(subject.Id).Description);
@@ -81,6 +86,8 @@ public class CatalogueTests(ApiFixture api)
         Assert.DoesNotContain(subjects.GetList(isActive: true), x => x.Id == subject.Id);
         subjects.Delete(subject.Id);
         Assert.DoesNotContain(subjects.GetPagedSubject(new SubjectQueryViewModel { Page = 1, PageSize = 1000 }).Items, x => x.Id == subject.Id);
+        Assert.DoesNotContain(subjects.GetList(), x => x.Id == subject.Id);
+        Assert.DoesNotContain(subjects.Get(), x => x.Id == subject.Id);
     }
 
     [Fact]
@@ -162,14 +169,19 @@ public class CatalogueTests(ApiFixture api)
         {
             Id = id, Title = title + "!", OrigName = "Original!", Description = "Edited", LanguageId = old.LanguageId, ProducerId = old.ProducerId,
             ReleaseDate = new DateTime(2021, 1, 1), IsActive = true, Subject = [], Age = [new AgeViewModel { Id = age.Id }],
-            Tag = [new TagViewModel { Id = tag.Id, Name = tag.Name }], IsWaterMark = false
+            Tag = [new TagViewModel { Id = tag.Id, Name = tag.Name }], IsWaterMark = false, Image = Picture(PngFormat.Instance)
         });
         var edited = cartoons.GetById(id);
+        using (var other = api.Scope())
+            Assert.ThrowsAny<Exception>(() => other.Get<ICartoonService>().Edit(new CartoonViewModel
+                { Id = id, Title = title, OrigName = "Original", Description = "Broken", Image = "data:image/jpeg;base64,AAAA" }));
         cartoons.SetStatus(id);
 
         Assert.Equal((title + "!", "Edited", false), (edited.Title, edited.Description, edited.IsWaterMark));
         Assert.Empty(edited.Subject);
         Assert.Equal(tag.Id, Assert.Single(edited.Tag).Id);
+        Assert.True(Saved(edited.Image) && edited.Image != added.Image);
+        Assert.Equal((tag.Id, age.Id), (Assert.Single(cartoons.GetById(id).Tag).Id, Assert.Single(cartoons.GetById(id).Age).Id));
         Assert.Empty(cartoons.GetWatermarkByCartoonId(id));
         Assert.False(cartoons.GetById(id).IsActive);
         Assert.True(cartoons.IsExists(" " + title.Replace(" ", "  ") + "!"));

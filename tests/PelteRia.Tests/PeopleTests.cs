@@ -161,12 +161,12 @@ public class PeopleTests(ApiFixture api)
         Assert.Contains(users.GetOperatorList(), x => x.Id == user.Id && x.Name == "Operator " + user.Mobile);
         Assert.False(users.IsExistsUser(other.Mobile, isAllUser: true));
 
-        var admin = await users.FindUserAsync("09000000000", "1234");
+        var admin = await users.FindUserAsync("09000000000", "admin-test-password");
         Assert.Equal((false, "Current password is wrong."), await users.ChangePasswordAsync(admin, "wrong", "5678"));
-        Assert.Equal((true, ""), await users.ChangePasswordAsync(admin, "1234", "5678"));
-        Assert.Null(await users.FindUserAsync("09000000000", "1234"));
+        Assert.Equal((true, ""), await users.ChangePasswordAsync(admin, "admin-test-password", "5678"));
+        Assert.Null(await users.FindUserAsync("09000000000", "admin-test-password"));
         Assert.NotNull(await users.FindUserAsync("09000000000", "5678"));
-        await users.ChangePasswordAsync(admin, "5678", "1234");
+        await users.ChangePasswordAsync(admin, "5678", "admin-test-password");
 
         await users.UpdateUserLastActivityDateAsync(user.Id);
         var visited = api.Db(db => db.Set<User>().Single(x => x.Id == user.Id).LastVisit);

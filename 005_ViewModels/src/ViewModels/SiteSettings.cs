@@ -26,6 +26,7 @@ public class SiteSettings
     public byte TakeNewVideoCount { get; set; }
     public reCAPTCHA reCAPTCHA { get; set; }
     public int TimeoutAttempt { get; set; }
+    public string AdminPassword { get; set; }
     
     #region Background Tasks
     public bool EnableVideoStatusTask { get; set; }

@@ -130,7 +130,7 @@ public class SubjectService : ISubjectService
     {
         string path = _env.WebRootPath;
         string folderPath = "/images/cover";
-        byte[] imageBytes = Convert.FromBase64String(base64.Replace("data:image/jpeg;base64,", ""));
+        byte[] imageBytes = Convert.FromBase64String(base64.Substring(base64.IndexOf(',') + 1));
 
         string fileName = $"/{Guid.NewGuid()}.jpg";
         if (!Directory.Exists(path + folderPath))
@@ -154,7 +154,7 @@ public class SubjectService : ISubjectService
 
     public List<SubjectViewModel> GetList(bool isActive = false)
     {
-        var res = _subject.AsQueryable();
+        var res = _subject.Where(x => x.ExitDate == null);
         if (isActive == true)
         {
             res = res.Where(x => x.IsActive);
@@ -168,7 +168,7 @@ public class SubjectService : ISubjectService
 
     public List<SubjectListViewModel> Get()
     {
-        return _subject.AsQueryable().Select(x => new SubjectListViewModel()
+        return _subject.Where(x => x.ExitDate == null).Select(x => new SubjectListViewModel()
         {
             Id = x.Id,
             Name = x.Name

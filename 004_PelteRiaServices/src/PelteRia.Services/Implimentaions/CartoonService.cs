@@ -170,7 +170,7 @@ namespace PelteRia.Services.Implementaions
         {
             string webRoot = _env.WebRootPath;
             string relativeDir = $"/images/cover";
-            byte[] bytes = Convert.FromBase64String(base64.Replace("data:image/jpeg;base64,", ""));
+            byte[] bytes = Convert.FromBase64String(base64.Substring(base64.IndexOf(',') + 1));
             var imageName = $"/{Guid.NewGuid()}.jpg";
 
             if (!Directory.Exists(webRoot + relativeDir))
@@ -244,105 +244,108 @@ namespace PelteRia.Services.Implementaions
         }
         public void Edit(CartoonViewModel viewModel)
         {
-            _uow.ExecuteSqlCommand("DELETE CartoonAge WHERE CartoonId = {0}", viewModel.Id);
-            _uow.ExecuteSqlCommand("DELETE CartoonSubject WHERE CartoonId = {0}", viewModel.Id);
-            _uow.ExecuteSqlCommand("DELETE CartoonTag WHERE CartoonId = {0}", viewModel.Id);
+            _uow.ExecuteInTransaction(() =>
+            {
+                _uow.ExecuteSqlCommand("DELETE CartoonAge WHERE CartoonId = {0}", viewModel.Id);
+                _uow.ExecuteSqlCommand("DELETE CartoonSubject WHERE CartoonId = {0}", viewModel.Id);
+                _uow.ExecuteSqlCommand("DELETE CartoonTag WHERE CartoonId = {0}", viewModel.Id);
 
-            var cartoon = _cartoon.FirstOrDefault(x => x.Id == viewModel.Id);
-            cartoon.IsActive = viewModel.IsActive;
-            cartoon.LanguageId = viewModel.LanguageId;
-            cartoon.ProducerId = viewModel.ProducerId;
-            cartoon.ReleaseDate = viewModel.ReleaseDate;
-            cartoon.IsMovie = viewModel.IsMovie;
-            cartoon.OrigName = viewModel.OrigName.Trim();
-            cartoon.Title = viewModel.Title.Trim();
-            if (!string.IsNullOrEmpty(viewModel.Image) && cartoon.CoverImagePath != viewModel.Image)
-            {
-                cartoon.CoverImagePath = SaveImage(viewModel.Image);
-            }
-            if (!string.IsNullOrEmpty(viewModel.BgImage) && cartoon.BgImage != viewModel.BgImage)
-            {
-                cartoon.BgImage = SaveImage(viewModel.BgImage);
-            }
-            cartoon.AvgEpisodeTime = viewModel.AvgEpisodeTime;
-            cartoon.Description = viewModel.Description.Trim();
-
-            foreach (var Subject in viewModel.Subject)
-            {
-                cartoon.CartoonSubject.Add(new CartoonSubject
+                var cartoon = _cartoon.FirstOrDefault(x => x.Id == viewModel.Id);
+                cartoon.IsActive = viewModel.IsActive;
+                cartoon.LanguageId = viewModel.LanguageId;
+                cartoon.ProducerId = viewModel.ProducerId;
+                cartoon.ReleaseDate = viewModel.ReleaseDate;
+                cartoon.IsMovie = viewModel.IsMovie;
+                cartoon.OrigName = viewModel.OrigName.Trim();
+                cartoon.Title = viewModel.Title.Trim();
+                if (!string.IsNullOrEmpty(viewModel.Image) && cartoon.CoverImagePath != viewModel.Image)
                 {
-                    SubjectId = Subject.Id,
-                    CreateDate = DateTime.Now
-                });
-            }
-
-            foreach (var Age in viewModel.Age)
-            {
-                cartoon.CartoonAge.Add(new CartoonAge
-                {
-                    AgeId = Age.Id,
-                    CreateDate = DateTime.Now,
-                });
-            }
-            if (viewModel.Tag.Any(x => x.Id == 0))
-            {
-                foreach (var item in viewModel.Tag.Where(x => x.Id == 0).Select(x => x.Name).ToList())
-                {
-                    var isExsit = _tagService.GetByName(item.Trim());
-                    if (isExsit != null)
-                    {
-                        cartoon.CartoonTag.Add(new CartoonTag
-                        {
-                            TagId = isExsit.Id,
-                            CreateDate = DateTime.Now
-                        });
-                    }
-                    else
-                    {
-                        cartoon.CartoonTag.Add(new CartoonTag
-                        {
-                            Tag = new Entities.Model.Tag
-                            {
-                                Name = item.Trim(),
-                                CreateDate = DateTime.Now,
-                                UniqueId = _tagService.GenerateUniqueId(),
-                            },
-                            CreateDate = DateTime.Now
-                        });
-
-                    }
-                    _uow.SaveChanges();
+                    cartoon.CoverImagePath = SaveImage(viewModel.Image);
                 }
-            }
-            foreach (var item in viewModel.Tag.Where(x => x.Id != 0).Select(x => x.Id).ToList())
-            {
-                cartoon.CartoonTag.Add(new CartoonTag
+                if (!string.IsNullOrEmpty(viewModel.BgImage) && cartoon.BgImage != viewModel.BgImage)
                 {
-                    TagId = item,
-                    CreateDate = DateTime.Now
-                });
-            }
+                    cartoon.BgImage = SaveImage(viewModel.BgImage);
+                }
+                cartoon.AvgEpisodeTime = viewModel.AvgEpisodeTime;
+                cartoon.Description = viewModel.Description.Trim();
 
-            if (viewModel.IsWaterMark)
-            {
-                _uow.ExecuteSqlCommand("UPDATE WaterMark SET DeleteDate = {0} WHERE CartoonId = {1}", DateTime.Now, viewModel.Id);
-                _vodService.AddWaterMark(cartoon.AcChannelId.ToString()).ForEach(x =>
+                foreach (var Subject in viewModel.Subject)
                 {
-                    cartoon.WaterMark.Add(new WaterMark
+                    cartoon.CartoonSubject.Add(new CartoonSubject
                     {
-                        Name = x.Title,
-                        UniqueId = x.Id,
-                        IsDefault = x.Title == viewModel.DefaultWatermark,
-                        DefaultPosition = (x.Title == viewModel.DefaultWatermark ? viewModel.WatermarkPosition : null)
+                        SubjectId = Subject.Id,
+                        CreateDate = DateTime.Now
                     });
-                });
+                }
 
-            }
-            else
-            {
-                _uow.ExecuteSqlCommand("UPDATE WaterMark SET DeleteDate = {0} WHERE CartoonId = {1}", DateTime.Now, viewModel.Id);
-            }
-            _uow.SaveChanges();
+                foreach (var Age in viewModel.Age)
+                {
+                    cartoon.CartoonAge.Add(new CartoonAge
+                    {
+                        AgeId = Age.Id,
+                        CreateDate = DateTime.Now,
+                    });
+                }
+                if (viewModel.Tag.Any(x => x.Id == 0))
+                {
+                    foreach (var item in viewModel.Tag.Where(x => x.Id == 0).Select(x => x.Name).ToList())
+                    {
+                        var isExsit = _tagService.GetByName(item.Trim());
+                        if (isExsit != null)
+                        {
+                            cartoon.CartoonTag.Add(new CartoonTag
+                            {
+                                TagId = isExsit.Id,
+                                CreateDate = DateTime.Now
+                            });
+                        }
+                        else
+                        {
+                            cartoon.CartoonTag.Add(new CartoonTag
+                            {
+                                Tag = new Entities.Model.Tag
+                                {
+                                    Name = item.Trim(),
+                                    CreateDate = DateTime.Now,
+                                    UniqueId = _tagService.GenerateUniqueId(),
+                                },
+                                CreateDate = DateTime.Now
+                            });
+
+                        }
+                        _uow.SaveChanges();
+                    }
+                }
+                foreach (var item in viewModel.Tag.Where(x => x.Id != 0).Select(x => x.Id).ToList())
+                {
+                    cartoon.CartoonTag.Add(new CartoonTag
+                    {
+                        TagId = item,
+                        CreateDate = DateTime.Now
+                    });
+                }
+
+                if (viewModel.IsWaterMark)
+                {
+                    _uow.ExecuteSqlCommand("UPDATE WaterMark SET DeleteDate = {0} WHERE CartoonId = {1}", DateTime.Now, viewModel.Id);
+                    _vodService.AddWaterMark(cartoon.AcChannelId.ToString()).ForEach(x =>
+                    {
+                        cartoon.WaterMark.Add(new WaterMark
+                        {
+                            Name = x.Title,
+                            UniqueId = x.Id,
+                            IsDefault = x.Title == viewModel.DefaultWatermark,
+                            DefaultPosition = (x.Title == viewModel.DefaultWatermark ? viewModel.WatermarkPosition : null)
+                        });
+                    });
+
+                }
+                else
+                {
+                    _uow.ExecuteSqlCommand("UPDATE WaterMark SET DeleteDate = {0} WHERE CartoonId = {1}", DateTime.Now, viewModel.Id);
+                }
+                _uow.SaveChanges();
+            });
         }
         public void SetStatus(int id)
         {

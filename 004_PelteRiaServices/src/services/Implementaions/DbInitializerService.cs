@@ -1,7 +1,9 @@
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using PelteRia.Data.Context;
 using PelteRia.Entities.Model;
 using PelteRia.Services.Interfaces;
+using PelteRia.ViewModels;
 using System;
 using System.Linq;
 
@@ -11,11 +13,13 @@ namespace PelteRia.Services.Implementaions
     {
         private readonly IServiceScopeFactory _scopeFactory;
         private readonly ISecurityService _securityService;
+        private readonly IOptionsSnapshot<SiteSettings> _siteSettings;
 
-        public DbInitializerService(IServiceScopeFactory scopeFactory, ISecurityService securityService)
+        public DbInitializerService(IServiceScopeFactory scopeFactory, ISecurityService securityService, IOptionsSnapshot<SiteSettings> siteSettings)
         {
             _scopeFactory = scopeFactory;
             _securityService = securityService;
+            _siteSettings = siteSettings;
         }
 
         public void SeedData()
@@ -43,7 +47,7 @@ namespace PelteRia.Services.Implementaions
                             Mobile = "09000000000",
                             IsActive =true,
                             LastVisit =null,
-                            PasswordHash = _securityService.GetSha256Hash("1234"),
+                            PasswordHash = _securityService.GetSha256Hash(_siteSettings.Value.AdminPassword),
                             CreateDate = DateTime.Now,
                             Email = "admin@mail.example"
                         };

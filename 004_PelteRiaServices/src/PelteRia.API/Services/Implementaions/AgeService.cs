@@ -62,7 +62,7 @@ namespace PelteRia.Services.Implementaions
         {
             string webRootPath = _env.WebRootPath;
             string newPath = $@"/images/cover";
-            byte[] bytes = Convert.FromBase64String(base64.Replace("data:image/jpeg;base64,", ""));
+            byte[] bytes = Convert.FromBase64String(base64.Substring(base64.IndexOf(',') + 1));
             string imageName = $@"/{Guid.NewGuid()}.jpg";
             if (!Directory.Exists(webRootPath + newPath))
             {
