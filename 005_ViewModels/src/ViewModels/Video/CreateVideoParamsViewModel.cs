@@ -8,5 +8,5 @@ public class CreateVideoParamsViewModel
     /// <summary>
     /// The file length, in bytes
     /// </summary>
-    public int Length { get; set; }
+    public long Length { get; set; }
 }
