@@ -1,5 +1,5 @@
 // Part of the SQL Server stand-in (see README): the stand-in's own SQLite implementation of each stored
-// procedure the code calls, with the contracts of the real ones (002_Model/src/API/PelteRia.Data/Procedures.sql).
+// procedure the code calls, with the contracts of the real ones (src/PelteRia.Entities/Data/Procedures.sql).
 using System.Data.Common;
 
 namespace SqlServerStandIn;
