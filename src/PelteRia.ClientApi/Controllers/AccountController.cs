@@ -238,14 +238,14 @@ namespace PelteRia.ClientApi.Controllers
             if (IsRateLimitExceeded("token-verify", viewModel.Mobile))
                 return StatusCode(429, new ApiResult<string>("تعداد درخواست بیش از حد مجاز است. لطفا بعدا تلاش کنید."));
 
-            var (isValid, trafficOwnerReferrerId, trafficVisitorReferrerId) = _mobileTokenService.TokenValidation(viewModel.Mobile, viewModel.Token);
+            var (isValid, userPlanId, newUserPlanId) = _mobileTokenService.TokenValidation(viewModel.Mobile, viewModel.Token);
             if (!isValid)
                 return Unauthorized();
 
-            if (trafficOwnerReferrerId > 0)
-                _planService.ReferrerCodeSendMessage(trafficOwnerReferrerId);
-            if (trafficVisitorReferrerId > 0)
-                _planService.ReferrerCodeSendMessage(trafficVisitorReferrerId);
+            if (userPlanId > 0)
+                _planService.ReferrerCodeSendMessage(userPlanId);
+            if (newUserPlanId > 0)
+                _planService.ReferrerCodeSendMessage(newUserPlanId);
 
             var user = _usersService.FindUserByMobile(viewModel.Mobile);
             if (user == null || !user.IsActive)
@@ -253,7 +253,7 @@ namespace PelteRia.ClientApi.Controllers
 
             var result = await _tokenFactoryService.CreateJwtTokensAsync(user);
             await _tokenStoreService.AddUserTokenAsync(user, result.RefreshTokenSerial, result.AccessToken);
-            _ = await _uow.SaveChangesAsync();
+            await _uow.SaveChangesAsync();
 
             return Ok(new ApiResult<string, string>(result.AccessToken, result.RefreshToken));
         }
@@ -272,14 +272,14 @@ namespace PelteRia.ClientApi.Controllers
             if (IsRateLimitExceeded("token-verify", viewModel.Mobile))
                 return StatusCode(429, new ApiResult<string>("تعداد درخواست بیش از حد مجاز است. لطفا بعدا تلاش کنید."));
 
-            var (isValid, trafficOwnerReferrerId, trafficVisitorReferrerId) = _mobileTokenService.TokenValidation(viewModel.Mobile, viewModel.Token);
+            var (isValid, userPlanId, newUserPlanId) = _mobileTokenService.TokenValidation(viewModel.Mobile, viewModel.Token);
             if (!isValid)
                 return Unauthorized();
 
-            if (trafficOwnerReferrerId > 0)
-                _planService.ReferrerCodeSendMessage(trafficOwnerReferrerId);
-            if (trafficVisitorReferrerId > 0)
-                _planService.ReferrerCodeSendMessage(trafficVisitorReferrerId);
+            if (userPlanId > 0)
+                _planService.ReferrerCodeSendMessage(userPlanId);
+            if (newUserPlanId > 0)
+                _planService.ReferrerCodeSendMessage(newUserPlanId);
 
             var user = _usersService.FindUserByMobile(viewModel.Mobile);
             if (user == null || !user.IsActive)
@@ -287,7 +287,7 @@ namespace PelteRia.ClientApi.Controllers
 
             var result = await _tokenFactoryService.CreateJwtTokensAsync(user);
             await _tokenStoreService.AddUserTokenAsync(user, result.RefreshTokenSerial, result.AccessToken);
-            _ = await _uow.SaveChangesAsync();
+            await _uow.SaveChangesAsync();
 
             return Ok(new ApiResult<string, string>(result.AccessToken, result.RefreshToken));
         }

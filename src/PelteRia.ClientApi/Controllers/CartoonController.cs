@@ -20,9 +20,9 @@ namespace PelteRia.ClientApi.Controllers
         }
 
         [HttpGet]
-        public IActionResult GetPagedCartoon([FromQuery] CartoonQueryViewModel queyModel)
+        public IActionResult GetPagedCartoon([FromQuery] CartoonQueryViewModel queryModel)
         {
-            return Ok(_cartoonService.GetFrontPagedCartoon(queyModel));
+            return Ok(_cartoonService.GetFrontPagedCartoon(queryModel));
         }
 
         [HttpGet("{id}")]
@@ -56,7 +56,7 @@ namespace PelteRia.ClientApi.Controllers
         }
         [Authorize]
         [HttpPut("rate/{cartoonId}/{rate}")]
-        public IActionResult UpdateBookmark(string cartoonId, decimal rate)
+        public IActionResult UpdateRate(string cartoonId, decimal rate)
         {
             if (rate > 5)
             {
@@ -64,8 +64,8 @@ namespace PelteRia.ClientApi.Controllers
             }
             try
             {
-                var newrate = _cartoonService.UpdateRate(cartoonId, rate);
-                return Ok(new ApiResult<decimal, decimal>(newrate, rate));
+                var newRate = _cartoonService.UpdateRate(cartoonId, rate);
+                return Ok(new ApiResult<decimal, decimal>(newRate, rate));
             }
             catch
             {

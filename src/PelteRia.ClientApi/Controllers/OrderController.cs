@@ -54,15 +54,15 @@ namespace PelteRia.ClientApi.Controllers
             {
                 return BadRequest(new ApiResult<string>("پلن فعالی وجود ندارد."));
             }
-            var (voucherSeller, voucherId) = _voucherService.VoucherValidation(voucher, planId);
-            if (voucherId == 0)
+            var (_, voucherPlanId) = _voucherService.VoucherValidation(voucher, planId);
+            if (voucherPlanId == 0)
             {
                 return BadRequest(new ApiResult<string>("کد تخفیف نامعتبر است"));
             }
 
-            var result = _voucherService.GetPlanWithVoucher(planId, voucherId);
+            var result = _voucherService.GetPlanWithVoucher(planId, voucherPlanId);
             plan.Price = result.DiscountPrice.Value;
-            var transId = _paymentService.OrderPlan(planId, plan.Price, voucherId);
+            var transId = _paymentService.OrderPlan(planId, plan.Price, voucherPlanId);
             if (!string.IsNullOrEmpty(transId))
             {
                 return Ok(new ApiResult<string>(transId));
@@ -77,14 +77,14 @@ namespace PelteRia.ClientApi.Controllers
         [HttpPost]
         public IActionResult ResultPost([FromForm] BankResultViewModel viewModel)
         {
-            var (isValid, Ipg) = _paymentService.ValidatePayment(viewModel.order_id, viewModel.amount, viewModel.id);
+            var (isValid, ipg) = _paymentService.ValidatePayment(viewModel.order_id, viewModel.amount, viewModel.id);
 
             if (!isValid)
             {
                 return BadRequest(new ApiResult<string>("مقادیر ورودی نامعتبر است."));
             }
 
-            viewModel.Ipg = Ipg;
+            viewModel.Ipg = ipg;
             var result = _paymentService.BankResult(viewModel);
             if (!string.IsNullOrEmpty(result))
             {
@@ -105,7 +105,7 @@ namespace PelteRia.ClientApi.Controllers
             {
                 return BadRequest(new ApiResult<string>("پرداخت ناموفق می\u200Cباشد"));
             }
-            var (isValid, Ipg) = _paymentService.ValidatePayment(int.Parse(result.factorNumber),
+            var (isValid, ipg) = _paymentService.ValidatePayment(int.Parse(result.factorNumber),
                 Convert.ToInt64(Math.Floor(Convert.ToDouble(result.amount))), viewModel.token);
 
             if (!isValid)
@@ -113,7 +113,7 @@ namespace PelteRia.ClientApi.Controllers
                 return BadRequest(new ApiResult<string>("مقادیر ورودی نامعتبر است."));
             }
 
-            viewModel.Ipg = Ipg;
+            viewModel.Ipg = ipg;
             viewModel.amount = Convert.ToInt64(Math.Floor(Convert.ToDouble(result.amount)));
             viewModel.factorNumber = result.factorNumber;
             viewModel.transId = result.transId;

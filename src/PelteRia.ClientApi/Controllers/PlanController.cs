@@ -9,12 +9,12 @@ namespace PelteRia.ClientApi.Controllers
     [ApiController]
     public class PlanController : Controller
     {
-        private readonly IPlanService _planservice;
+        private readonly IPlanService _planService;
         private readonly IVoucherService _voucherService;
 
         public PlanController(IPlanService planService, IVoucherService voucherService)
         {
-            _planservice = planService;
+            _planService = planService;
             _voucherService = voucherService;
         }
 
@@ -22,7 +22,7 @@ namespace PelteRia.ClientApi.Controllers
         [HttpGet]
         public IActionResult GetList()
         {
-            return Ok(_planservice.GetActivePlan(null));
+            return Ok(_planService.GetActivePlan(null));
         }
         [Route("List/{voucher}")]
         [HttpGet]
@@ -33,7 +33,7 @@ namespace PelteRia.ClientApi.Controllers
             {
                 return BadRequest(new ApiResult<string>("کد تخفیف نامعتبر است"));
             }
-            return Ok(_planservice.GetActivePlan(voucherId));
+            return Ok(_planService.GetActivePlan(voucherId));
         }
 
         [Authorize]
@@ -41,7 +41,7 @@ namespace PelteRia.ClientApi.Controllers
         [HttpGet]
         public IActionResult GetCurrentPlan()
         {
-            return Ok(_planservice.GetCurrent());
+            return Ok(_planService.GetCurrent());
         }
     }
 }
