@@ -49,47 +49,47 @@ namespace PelteRia.Services.Implementaions
                             LastModify = x.Video.Where(x => x.IsActive && x.IsPublished).Max(x => x.CreateDate)
                         }).ToList();
 
-            var filename = "";
-            var _filename = "Sitemap_Cartoons.xml.gz";
+            var folder = "";
+            var fileName = "Sitemap_Cartoons.xml.gz";
             if (_env.IsProduction())
             {
-                filename = _siteSetting.Value.SitemapPath;
+                folder = _siteSetting.Value.SitemapPath;
             }
             else
             {
-                filename = @"e:\sitemap";
+                folder = @"e:\sitemap";
             }
 
             var xmlDocument = new XmlDocument();
             var xmlDeclaration = xmlDocument.CreateXmlDeclaration("1.0", "UTF-8", null);
             xmlDocument.AppendChild(xmlDeclaration);
-            var url = xmlDocument.CreateElement("urlset");
-            url.SetAttribute("xmlns", "http://www.sitemaps.org/schemas/sitemap/0.9");
+            var urlSet = xmlDocument.CreateElement("urlset");
+            urlSet.SetAttribute("xmlns", "http://www.sitemaps.org/schemas/sitemap/0.9");
             foreach (var item in cartoon)
             {
-                var ur1 = xmlDocument.CreateElement("url");
+                var url = xmlDocument.CreateElement("url");
 
                 var loc = xmlDocument.CreateElement("loc");
                 loc.AppendChild(xmlDocument.CreateTextNode($"https://www.kidsvideos.example/cartoon/{item.UniqueId}/{item.Title.Replace(" ", "-")}"));
-                ur1.AppendChild(loc);
+                url.AppendChild(loc);
 
                 var lastModify = xmlDocument.CreateElement("lastmod");
                 lastModify.AppendChild(xmlDocument.CreateTextNode($"{item.LastModify.ToString("yyyy-MM-ddTHH:mm:sszzz")}"));
-                ur1.AppendChild(lastModify);
+                url.AppendChild(lastModify);
 
-                url.AppendChild(ur1);
+                urlSet.AppendChild(url);
             }
 
-            xmlDocument.AppendChild(url);
+            xmlDocument.AppendChild(urlSet);
 
-            if (File.Exists(filename + "/" + _filename))
+            if (File.Exists(folder + "/" + fileName))
             {
-                File.Delete(filename + "/" + _filename);
+                File.Delete(folder + "/" + fileName);
             }
 
-            if (!Directory.Exists(filename))
+            if (!Directory.Exists(folder))
             {
-                Directory.CreateDirectory(filename);
+                Directory.CreateDirectory(folder);
             }
 
             using (var ms = new MemoryStream())
@@ -98,7 +98,7 @@ namespace PelteRia.Services.Implementaions
                 xmlDocument.Save(ms);
                 ms.Position = 0;
 
-                using (var fileStream = File.Create(filename + "/" + _filename))
+                using (var fileStream = File.Create(folder + "/" + fileName))
                 using (GZipStream outputStream = new(fileStream, CompressionMode.Compress))
                 {
                     ms.CopyTo(outputStream);
@@ -129,36 +129,36 @@ namespace PelteRia.Services.Implementaions
 
                         }).ToList();
 
-            var filename = "";
-            var _filename = "Sitemap_Videos.xml.gz";
+            var folder = "";
+            var fileName = "Sitemap_Videos.xml.gz";
             if (_env.IsProduction())
             {
-                filename = _siteSetting.Value.SitemapPath;
+                folder = _siteSetting.Value.SitemapPath;
             }
             else
             {
-                filename = @"e:\sitemap";
+                folder = @"e:\sitemap";
             }
 
             var xmlDocument = new XmlDocument();
             var xmlDeclaration = xmlDocument.CreateXmlDeclaration("1.0", "UTF-8", null);
             xmlDocument.AppendChild(xmlDeclaration);
-            var url = xmlDocument.CreateElement("urlset");
-            url.SetAttribute("xmlns", "http://www.sitemaps.org/schemas/sitemap/0.9");
-            url.SetAttribute("xmlns:video", "http://www.google.com/schemas/sitemap-video/1.1");
+            var urlSet = xmlDocument.CreateElement("urlset");
+            urlSet.SetAttribute("xmlns", "http://www.sitemaps.org/schemas/sitemap/0.9");
+            urlSet.SetAttribute("xmlns:video", "http://www.google.com/schemas/sitemap-video/1.1");
 
 
             foreach (var item in video)
             {
-                var ur1 = xmlDocument.CreateElement("url");
+                var url = xmlDocument.CreateElement("url");
 
                 var loc = xmlDocument.CreateElement("loc");
                 loc.AppendChild(xmlDocument.CreateTextNode($"https://www.kidsvideos.example/video/{item.UniqueId}/{item.Title.Replace(" ", "-")}"));
-                ur1.AppendChild(loc);
+                url.AppendChild(loc);
 
                 var lastModify = xmlDocument.CreateElement("lastmod");
                 lastModify.AppendChild(xmlDocument.CreateTextNode($"{item.CreateDate.ToString("yyyy-MM-ddTHH:mm:sszzz")}"));
-                ur1.AppendChild(lastModify);
+                url.AppendChild(lastModify);
 
                 var videoObject = xmlDocument.CreateElement("video", "video", "http://www.google.com/schemas/sitemap-video/1.1");
 
@@ -205,21 +205,21 @@ namespace PelteRia.Services.Implementaions
                 live.AppendChild(xmlDocument.CreateTextNode("no"));
                 videoObject.AppendChild(live);
 
-                ur1.AppendChild(videoObject);
+                url.AppendChild(videoObject);
 
-                url.AppendChild(ur1);
+                urlSet.AppendChild(url);
             }
 
-            xmlDocument.AppendChild(url);
+            xmlDocument.AppendChild(urlSet);
 
-            if (File.Exists(filename + "/" + _filename))
+            if (File.Exists(folder + "/" + fileName))
             {
-                File.Delete(filename + "/" + _filename);
+                File.Delete(folder + "/" + fileName);
             }
 
-            if (!Directory.Exists(filename))
+            if (!Directory.Exists(folder))
             {
-                Directory.CreateDirectory(filename);
+                Directory.CreateDirectory(folder);
             }
 
             using (var ms = new MemoryStream())
@@ -228,7 +228,7 @@ namespace PelteRia.Services.Implementaions
                 xmlDocument.Save(ms);
                 ms.Position = 0;
 
-                using (var fileStream = File.Create(filename + "/" + _filename))
+                using (var fileStream = File.Create(folder + "/" + fileName))
                 using (GZipStream outputStream = new(fileStream, CompressionMode.Compress))
                 {
                     ms.CopyTo(outputStream);
@@ -238,22 +238,22 @@ namespace PelteRia.Services.Implementaions
 
         public void MainBuilder()
         {
-            var filename = "";
-            var _filename = "Sitemap_Main.xml.gz";
+            var folder = "";
+            var fileName = "Sitemap_Main.xml.gz";
             if (_env.IsProduction())
             {
-                filename = _siteSetting.Value.SitemapPath;
+                folder = _siteSetting.Value.SitemapPath;
             }
             else
             {
-                filename = @"e:\sitemap";
+                folder = @"e:\sitemap";
             }
 
             var xmlDocument = new XmlDocument();
             var xmlDeclaration = xmlDocument.CreateXmlDeclaration("1.0", "UTF-8", null);
             xmlDocument.AppendChild(xmlDeclaration);
-            var url = xmlDocument.CreateElement("urlset");
-            url.SetAttribute("xmlns", "http://www.sitemaps.org/schemas/sitemap/0.9");
+            var urlSet = xmlDocument.CreateElement("urlset");
+            urlSet.SetAttribute("xmlns", "http://www.sitemaps.org/schemas/sitemap/0.9");
 
             //? Home
             var url1 = xmlDocument.CreateElement("url");
@@ -266,7 +266,7 @@ namespace PelteRia.Services.Implementaions
             lastModify.AppendChild(xmlDocument.CreateTextNode($"{DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz")}"));
             url1.AppendChild(lastModify);
 
-            url.AppendChild(url1);
+            urlSet.AppendChild(url1);
 
             //? Cartoon Page
             var url2 = xmlDocument.CreateElement("url");
@@ -279,7 +279,7 @@ namespace PelteRia.Services.Implementaions
             lastModify2.AppendChild(xmlDocument.CreateTextNode($"{DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz")}"));
             url2.AppendChild(lastModify2);
 
-            url.AppendChild(url2);
+            urlSet.AppendChild(url2);
 
             //? Plans
             var urlPlans = xmlDocument.CreateElement("url");
@@ -292,7 +292,7 @@ namespace PelteRia.Services.Implementaions
             lastModify3.AppendChild(xmlDocument.CreateTextNode($"{DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz")}"));
             urlPlans.AppendChild(lastModify3);
 
-            url.AppendChild(urlPlans);
+            urlSet.AppendChild(urlPlans);
 
             //? Login
             var urlLogin = xmlDocument.CreateElement("url");
@@ -305,7 +305,7 @@ namespace PelteRia.Services.Implementaions
             lastModify4.AppendChild(xmlDocument.CreateTextNode($"{DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz")}"));
             urlLogin.AppendChild(lastModify4);
 
-            url.AppendChild(urlLogin);
+            urlSet.AppendChild(urlLogin);
 
             //? Register
             var urlRegister = xmlDocument.CreateElement("url");
@@ -318,18 +318,18 @@ namespace PelteRia.Services.Implementaions
             lastModify5.AppendChild(xmlDocument.CreateTextNode($"{DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz")}"));
             urlRegister.AppendChild(lastModify5);
 
-            url.AppendChild(urlRegister);
+            urlSet.AppendChild(urlRegister);
 
-            xmlDocument.AppendChild(url);
+            xmlDocument.AppendChild(urlSet);
 
-            if (File.Exists(filename + "/" + _filename))
+            if (File.Exists(folder + "/" + fileName))
             {
-                File.Delete(filename + "/" + _filename);
+                File.Delete(folder + "/" + fileName);
             }
 
-            if (!Directory.Exists(filename))
+            if (!Directory.Exists(folder))
             {
-                Directory.CreateDirectory(filename);
+                Directory.CreateDirectory(folder);
             }
 
             using (var ms = new MemoryStream())
@@ -338,7 +338,7 @@ namespace PelteRia.Services.Implementaions
                 xmlDocument.Save(ms);
                 ms.Position = 0;
 
-                using (var fileStream = File.Create(filename + "/" + _filename))
+                using (var fileStream = File.Create(folder + "/" + fileName))
                 using (GZipStream outputStream = new(fileStream, CompressionMode.Compress))
                 {
                     ms.CopyTo(outputStream);
@@ -350,47 +350,47 @@ namespace PelteRia.Services.Implementaions
         {
             var tags = _uow.Set<Sp_GetTagForSitemap>().FromSqlRaw("exec GetTagForSitemap").ToList();
 
-            var filename = "";
-            var _filename = "Sitemap_Tags.xml.gz";
+            var folder = "";
+            var fileName = "Sitemap_Tags.xml.gz";
             if (_env.IsProduction())
             {
-                filename = _siteSetting.Value.SitemapPath;
+                folder = _siteSetting.Value.SitemapPath;
             }
             else
             {
-                filename = @"e:\sitemap";
+                folder = @"e:\sitemap";
             }
 
             var xmlDocument = new XmlDocument();
             var xmlDeclaration = xmlDocument.CreateXmlDeclaration("1.0", "UTF-8", null);
             xmlDocument.AppendChild(xmlDeclaration);
-            var url = xmlDocument.CreateElement("urlset");
-            url.SetAttribute("xmlns", "http://www.sitemaps.org/schemas/sitemap/0.9");
+            var urlSet = xmlDocument.CreateElement("urlset");
+            urlSet.SetAttribute("xmlns", "http://www.sitemaps.org/schemas/sitemap/0.9");
             foreach (var item in tags)
             {
-                var ur1 = xmlDocument.CreateElement("url");
+                var url = xmlDocument.CreateElement("url");
 
                 var loc = xmlDocument.CreateElement("loc");
                 loc.AppendChild(xmlDocument.CreateTextNode($"https://www.kidsvideos.example/tag/{item.UniqueId}/{item.Name.Replace(" ", "-")}/page/1"));
-                ur1.AppendChild(loc);
+                url.AppendChild(loc);
 
                 var lastModify = xmlDocument.CreateElement("lastmod");
                 lastModify.AppendChild(xmlDocument.CreateTextNode($"{item.LastMod.ToString("yyyy-MM-ddTHH:mm:sszzz")}"));
-                ur1.AppendChild(lastModify);
+                url.AppendChild(lastModify);
 
-                url.AppendChild(ur1);
+                urlSet.AppendChild(url);
             }
 
-            xmlDocument.AppendChild(url);
+            xmlDocument.AppendChild(urlSet);
 
-            if (File.Exists(filename + "/" + _filename))
+            if (File.Exists(folder + "/" + fileName))
             {
-                File.Delete(filename + "/" + _filename);
+                File.Delete(folder + "/" + fileName);
             }
 
-            if (!Directory.Exists(filename))
+            if (!Directory.Exists(folder))
             {
-                Directory.CreateDirectory(filename);
+                Directory.CreateDirectory(folder);
             }
 
             using (var ms = new MemoryStream())
@@ -399,7 +399,7 @@ namespace PelteRia.Services.Implementaions
                 xmlDocument.Save(ms);
                 ms.Position = 0;
 
-                using (var fileStream = File.Create(filename + "/" + _filename))
+                using (var fileStream = File.Create(folder + "/" + fileName))
                 using (GZipStream outputStream = new(fileStream, CompressionMode.Compress))
                 {
                     ms.CopyTo(outputStream);
