@@ -9,7 +9,7 @@ using System.Collections.Generic;
 
 namespace ZenviZa.Mapper.Profiles
 {
-    public class VideoProfile : AutoMapper.Profile
+    public class VideoProfile : Profile
     {
         public VideoProfile()
         {

@@ -568,8 +568,6 @@ namespace PelteRia.Services.Implementaions
                 }
             }
 
-            var mp4Count = renditions.Count;
-
             DateTime? createdAt = null;
             if (v.TryGetProperty("created_at", out var cEl) &&
                 cEl.ValueKind == JsonValueKind.String &&
@@ -597,7 +595,7 @@ namespace PelteRia.Services.Implementaions
             model.HlsPlaylist = GetString(v, "hls_playlist");
             model.ThumbnailUrl = GetString(v, "thumbnail_url");
             model.PlayerUrl = GetString(v, "player_url");
-            model.Mp4Count = mp4Count;
+            model.Mp4Count = renditions.Count;
             model.Mp4Renditions = renditions;
             model.CreatedAt = createdAt;
 

@@ -104,14 +104,14 @@ public class PaymentService : IPaymentService
             callback_url = initEntity.RedirectUrl,
             
         }, _gatewayInfo.IPG);
-        initEntity.TransId = url.Item2;
+        initEntity.TransId = url.TransId;
         _uow.SaveChanges();
-        return url.Item1;
+        return url.Link;
     }
 
-    private (string?, string?) GenerateIpgLink(IpgPaymentDto body, PaymentGateway ipg)
+    private (string? Link, string? TransId) GenerateIpgLink(IpgPaymentDto body, PaymentGateway ipg)
     {
-        (string?, string?) result = (null, null);
+        (string? Link, string? TransId) result = (null, null);
         HttpResponseMessage? response = new HttpResponseMessage();
         try
         {
@@ -315,10 +315,9 @@ public class PaymentService : IPaymentService
             var response = _httpClient.PostAsync("api/v3/verify", content).Result;
             response.EnsureSuccessStatusCode();
             var record =
-                JsonSerializer.Deserialize<PaymentVerifyDto>(response.Content.ReadAsStringAsync().Result,
-                    (JsonSerializerOptions?)null);
+                JsonSerializer.Deserialize<PaymentVerifyDto>(response.Content.ReadAsStringAsync().Result);
 
-            return (record.status == 1);
+            return record.status == 1;
         }
         catch (Exception e)
         {

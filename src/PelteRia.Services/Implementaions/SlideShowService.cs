@@ -71,7 +71,7 @@ public class SlideShowService : ISlideShowService
             ButtonText = viewModel.ButtonText,
             IsActive = false,
             CreateDate = DateTime.Now,
-            CreateBy = (long)_httpContextAccessor.HttpContext.User.Identity.GetUserId()
+            CreateBy = _httpContextAccessor.HttpContext.User.Identity.GetUserId()
         };
 
         model.ImageLargePath = SaveImage(viewModel.BigImage);

@@ -26,8 +26,7 @@ public class SmsService : ISmsService
             return;
         }
         var apiSetting = _setting.Value.SmsApiSetting;
-        var response =
-            await _httpClient.GetAsync($"v1/{_setting.Value.SmsApiSetting.ApiKey}/verify/lookup.json?receptor={number}&token={token}&template={apiSetting.LoginTemplate}");
+        await _httpClient.GetAsync($"v1/{apiSetting.ApiKey}/verify/lookup.json?receptor={number}&token={token}&template={apiSetting.LoginTemplate}");
     }
 
     public void SendVerificationCode(string number, int token)
@@ -37,9 +36,8 @@ public class SmsService : ISmsService
         {
             client.BaseAddress = new System.Uri(apiSetting.Url);
             var response =
-                client.GetAsync($"v1/{_setting.Value.SmsApiSetting.ApiKey}/verify/lookup.json?receptor={number}&token={token}&template={apiSetting.LoginTemplate}");
+                client.GetAsync($"v1/{apiSetting.ApiKey}/verify/lookup.json?receptor={number}&token={token}&template={apiSetting.LoginTemplate}");
             response.Wait();
-            var result = response.Result;
         }
     }
 
@@ -47,7 +45,6 @@ public class SmsService : ISmsService
     {
         var apiSetting = _setting.Value.SmsApiSetting;
 
-        var response =
-           await _httpClient.GetAsync($"v1/{_setting.Value.SmsApiSetting.ApiKey}/sms/send.json?receptor={number}&sender={apiSetting.Sender}&message={System.Uri.EscapeDataString(message ?? string.Empty)}");
+        await _httpClient.GetAsync($"v1/{apiSetting.ApiKey}/sms/send.json?receptor={number}&sender={apiSetting.Sender}&message={System.Uri.EscapeDataString(message ?? string.Empty)}");
     }
 }

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Net.Http;
+using System.Security.Claims;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -85,7 +86,7 @@ namespace PelteRia.Services.Implementaions
 
         public int GetCurrentUserId()
         {
-            var claim = (_contextAccessor.HttpContext.User.Identity as System.Security.Claims.ClaimsIdentity)?.FindFirst("http://schemas.microsoft.com/ws/2008/06/identity/claims/userdata");
+            var claim = (_contextAccessor.HttpContext.User.Identity as ClaimsIdentity)?.FindFirst(ClaimTypes.UserData);
             string idText = claim?.Value;
 
             if (!String.IsNullOrWhiteSpace(idText))
@@ -137,15 +138,15 @@ namespace PelteRia.Services.Implementaions
 
         public List<GetOperatorViewModel> GetOperatorList()
         {
-            var sql = $"exec GetOperator";
-            var Operators = _uow.Set<Sp_GetOperator>().FromSqlRaw(sql).ToList();
+            var sql = "exec GetOperator";
+            var operators = _uow.Set<Sp_GetOperator>().FromSqlRaw(sql).ToList();
 
-            return _mapper.Map<List<GetOperatorViewModel>>(Operators);
+            return _mapper.Map<List<GetOperatorViewModel>>(operators);
         }
 
         public UserProfileViewModel GetProfile(int userId)
         {
-            var sql = $"exec GetProfile @UserId = {{0}}";
+            var sql = "exec GetProfile @UserId = {0}";
             var profile = _uow.Set<Sp_GetProfile>().FromSqlRaw(sql, userId).
                                                  AsEnumerable().
                                                  FirstOrDefault();
@@ -167,11 +168,11 @@ namespace PelteRia.Services.Implementaions
 
         public bool CaptchaValidation(string token)
         {
-            reCAPTCHA code = _siteSettings.Value.reCAPTCHA;
+            reCAPTCHA setting = _siteSettings.Value.reCAPTCHA;
             var ip = _contextAccessor.HttpContext.Connection.RemoteIpAddress.ToString();
 
             HttpResponseMessage recaptchaRes = _httpClient.GetAsync(
-                $"recaptcha/api/siteverify?secret={code.SecretKey}&response={token}&remoteip={ip}").Result;
+                $"recaptcha/api/siteverify?secret={setting.SecretKey}&response={token}&remoteip={ip}").Result;
 
 
             if (recaptchaRes.IsSuccessStatusCode)
@@ -214,11 +215,11 @@ namespace PelteRia.Services.Implementaions
                                                 _contextAccessor.HttpContext.User.IsInRole("admin"),
                                                 qty);
 
-            pagedQuery.TotalItems = (int)qty!.Value!;
+            pagedQuery.TotalItems = (int)qty.Value;
             #endregion
 
             #region Get Data
-            var sql = $"EXECUTE GetPagedUser @Name = {{0}}," +
+            var sql = "EXECUTE GetPagedUser @Name = {0}," +
                                             "@Mobile = {1}," +
                                             "@HasPlan = {2}," +
                                             "@ExpireDateFrom = {3}," +
