@@ -61,9 +61,9 @@ namespace PelteRia.Services.Implementaions
         private string SaveImage(string base64)
         {
             string webRootPath = _env.WebRootPath;
-            string newPath = $@"/images/cover";
+            string newPath = "/images/cover";
             byte[] bytes = Convert.FromBase64String(base64.Substring(base64.IndexOf(',') + 1));
-            string imageName = $@"/{Guid.NewGuid()}.jpg";
+            string imageName = $"/{Guid.NewGuid()}.jpg";
             if (!Directory.Exists(webRootPath + newPath))
             {
                 Directory.CreateDirectory(webRootPath + newPath);
@@ -71,7 +71,7 @@ namespace PelteRia.Services.Implementaions
             using MemoryStream ms = new(bytes);
             using Image image = Image.Load(ms);
             image.Save(webRootPath + newPath + imageName);
-            return (newPath + imageName);
+            return newPath + imageName;
         }
         public void Delete(int id)
         {
@@ -129,20 +129,20 @@ namespace PelteRia.Services.Implementaions
         }
         private string GenerateUniqueId()
         {
-            SqlParameter sqlParameter = new SqlParameter
+            SqlParameter isValid = new SqlParameter
             {
                 ParameterName = "@IsValid",
                 DbType = DbType.Boolean,
                 Direction = ParameterDirection.Output
             };
-            string uniqueID;
+            string uniqueId;
             do
             {
-                uniqueID = 6.GenerateRandonUniqueId();
+                uniqueId = 6.GenerateRandonUniqueId();
                 _uow.ExecuteSqlCommand("EXEC IsValidAgeUniqueId @UniqueId = {0}, @IsValid = {1} output",
-                    uniqueID, sqlParameter);
-            } while (!(bool)sqlParameter.Value);
-            return uniqueID;
+                    uniqueId, isValid);
+            } while (!(bool)isValid.Value);
+            return uniqueId;
         }
     }
 }

@@ -91,20 +91,20 @@ namespace PelteRia.Services.Implementaions
                     OrigName = viewModel.OrigName.Trim(),
                     BgImage = (!string.IsNullOrEmpty(viewModel.BgImage) ? SaveImage(viewModel.BgImage) : null)
                 };
-                foreach (var Subject in viewModel.Subject)
+                foreach (var subject in viewModel.Subject)
                 {
                     entity.CartoonSubject.Add(new CartoonSubject
                     {
-                        SubjectId = Subject.Id,
+                        SubjectId = subject.Id,
                         CreateDate = DateTime.Now
                     });
                 }
 
-                foreach (var Age in viewModel.Age)
+                foreach (var age in viewModel.Age)
                 {
                     entity.CartoonAge.Add(new CartoonAge
                     {
-                        AgeId = Age.Id,
+                        AgeId = age.Id,
                         CreateDate = DateTime.Now,
                     });
                 }
@@ -112,12 +112,12 @@ namespace PelteRia.Services.Implementaions
                 {
                     foreach (var item in viewModel.Tag.Where(x => x.Id == 0).Select(x => x.Name).ToList())
                     {
-                        var isExsit = _tagService.GetByName(item.Trim());
-                        if (isExsit != null)
+                        var existingTag = _tagService.GetByName(item.Trim());
+                        if (existingTag != null)
                         {
                             entity.CartoonTag.Add(new CartoonTag
                             {
-                                TagId = isExsit.Id,
+                                TagId = existingTag.Id,
                                 CreateDate = DateTime.Now
                             });
                         }
@@ -158,7 +158,7 @@ namespace PelteRia.Services.Implementaions
                         {
                             UniqueId = x.Id,
                             Name = x.Title,
-                            IsDefault = (x.Title == viewModel.DefaultWatermark ? true : false),
+                            IsDefault = x.Title == viewModel.DefaultWatermark,
                             DefaultPosition = viewModel.WatermarkPosition
                         });
                     });
@@ -169,7 +169,7 @@ namespace PelteRia.Services.Implementaions
         private string SaveImage(string base64)
         {
             string webRoot = _env.WebRootPath;
-            string relativeDir = $"/images/cover";
+            string relativeDir = "/images/cover";
             byte[] bytes = Convert.FromBase64String(base64.Substring(base64.IndexOf(',') + 1));
             var imageName = $"/{Guid.NewGuid()}.jpg";
 
@@ -202,10 +202,10 @@ namespace PelteRia.Services.Implementaions
             {
                 query = query.Where(x => x.Title.Contains(viewModel.Title));
             }
-            var Qcartoon = query.Skip((viewModel.Page - 1) * viewModel.PageSize).Take(viewModel.PageSize);
+            var pageQuery = query.Skip((viewModel.Page - 1) * viewModel.PageSize).Take(viewModel.PageSize);
 
             result.TotalItems = query.Count();
-            result.Items = Qcartoon.Select(x => new CartoonViewModel()
+            result.Items = pageQuery.Select(x => new CartoonViewModel()
             {
                 Id = x.Id,
                 Title = x.Title,
@@ -269,20 +269,20 @@ namespace PelteRia.Services.Implementaions
                 cartoon.AvgEpisodeTime = viewModel.AvgEpisodeTime;
                 cartoon.Description = viewModel.Description.Trim();
 
-                foreach (var Subject in viewModel.Subject)
+                foreach (var subject in viewModel.Subject)
                 {
                     cartoon.CartoonSubject.Add(new CartoonSubject
                     {
-                        SubjectId = Subject.Id,
+                        SubjectId = subject.Id,
                         CreateDate = DateTime.Now
                     });
                 }
 
-                foreach (var Age in viewModel.Age)
+                foreach (var age in viewModel.Age)
                 {
                     cartoon.CartoonAge.Add(new CartoonAge
                     {
-                        AgeId = Age.Id,
+                        AgeId = age.Id,
                         CreateDate = DateTime.Now,
                     });
                 }
@@ -290,12 +290,12 @@ namespace PelteRia.Services.Implementaions
                 {
                     foreach (var item in viewModel.Tag.Where(x => x.Id == 0).Select(x => x.Name).ToList())
                     {
-                        var isExsit = _tagService.GetByName(item.Trim());
-                        if (isExsit != null)
+                        var existingTag = _tagService.GetByName(item.Trim());
+                        if (existingTag != null)
                         {
                             cartoon.CartoonTag.Add(new CartoonTag
                             {
-                                TagId = isExsit.Id,
+                                TagId = existingTag.Id,
                                 CreateDate = DateTime.Now
                             });
                         }
@@ -463,22 +463,22 @@ namespace PelteRia.Services.Implementaions
                                                @Qty = {7} output";
 
             var result = new PagedCartoonViewModel();
-            var Qty = new SqlParameter()
+            var qty = new SqlParameter()
             {
                 ParameterName = "@Qty",
                 DbType = System.Data.DbType.Int32,
                 Direction = System.Data.ParameterDirection.Output
             };
-            var cartons = _uow.Set<Sp_GetPagedCartoon>().FromSqlRaw(sql, queryModel.Title,
+            var cartoons = _uow.Set<Sp_GetPagedCartoon>().FromSqlRaw(sql, queryModel.Title,
                                                                          !string.IsNullOrEmpty(queryModel.SubjectId) ? queryModel.SubjectId : null,
                                                                         !string.IsNullOrEmpty(queryModel.AgeId) ? queryModel.AgeId : null,
                                                                         queryModel.IsMovie,
                                                                         queryModel.LanguageId,
                                                                         (queryModel.Page - 1) * queryModel.PageSize,
                                                                         queryModel.PageSize,
-                                                                        Qty).ToList();
-            result.Cartoons = _mapper.Map<List<CartoonRelatedViewModel>>(cartons);
-            result.CartoonQty = (int)Qty.Value;
+                                                                        qty).ToList();
+            result.Cartoons = _mapper.Map<List<CartoonRelatedViewModel>>(cartoons);
+            result.CartoonQty = (int)qty.Value;
             result.Ages = _age.FromSqlRaw(@"SELECT TOP(100) UniqueId,Name FROM
                                            (SELECT DISTINCT Age.Id,Age.UniqueId,Age.Name FROM Age INNER JOIN 
                                                     CartoonAge ON CartoonAge.AgeId = Age.Id 
@@ -537,8 +537,8 @@ namespace PelteRia.Services.Implementaions
                 .OrderBy(x => x.Cartoon.Title)
                 .AsQueryable();
             result.CartoonQty = query.Count();
-            var db = query.Skip((page - 1) * pageSize).Take(pageSize);
-            result.CartoonBookmarks = db.Select(x => new CartoonBookmarkViewModel
+            var pageQuery = query.Skip((page - 1) * pageSize).Take(pageSize);
+            result.CartoonBookmarks = pageQuery.Select(x => new CartoonBookmarkViewModel
             {
                 Id = x.Cartoon.UniqueId,
                 Title = x.Cartoon.Title,

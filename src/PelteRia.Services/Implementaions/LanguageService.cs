@@ -57,10 +57,10 @@ public class LanguageService : ILanguageService
         var result = new PagedQueryResult<LanguageViewModel>();
 
         var data = this._language.AsNoTracking().AsQueryable();
-        var quried = data.Skip((viewModel.Page - 1) * viewModel.PageSize).Take(viewModel.PageSize);
+        var pageItems = data.Skip((viewModel.Page - 1) * viewModel.PageSize).Take(viewModel.PageSize);
 
         result.TotalItems = data.Count();
-        result.Items = this._mapper.Map<List<LanguageViewModel>>(quried.ToList());
+        result.Items = this._mapper.Map<List<LanguageViewModel>>(pageItems.ToList());
 
         return result;
     }

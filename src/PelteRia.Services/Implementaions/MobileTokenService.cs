@@ -84,13 +84,13 @@ public class MobileTokenService : IMobileTokenService
 
     private (int userPlanId, int newUserPlanId) Activate(string mobile)
     {
-        var NewUserPlanId = new SqlParameter
+        var newUserPlanId = new SqlParameter
         {
             ParameterName = "@NewUserPlanId", 
             DbType = DbType.Int32,
             Direction = ParameterDirection.Output,
         };
-        var UserPlanId = new SqlParameter
+        var userPlanId = new SqlParameter
         {
             ParameterName = "@UserPlanId", 
             DbType = DbType.Int32,
@@ -101,10 +101,10 @@ public class MobileTokenService : IMobileTokenService
             mobile,
             _siteSetting.Value.MaxUseReferrerCode,
             _siteSetting.Value.AssignFreePlan,
-            UserPlanId,
-            NewUserPlanId
+            userPlanId,
+            newUserPlanId
             );
-        return ((int) UserPlanId.Value, (int) NewUserPlanId.Value);
+        return ((int) userPlanId.Value, (int) newUserPlanId.Value);
     }
 
     /// <summary>

@@ -54,7 +54,7 @@ namespace PelteRia.Services.Implementaions
             return _mapper.Map<PlanClientViewModel>(result);
         }
 
-        public DateTime AddUserPlan(int userId, int planId, long? paymentId = null, int? VoucherPlanId = null, string? description = null)
+        public DateTime AddUserPlan(int userId, int planId, long? paymentId = null, int? voucherPlanId = null, string? description = null)
         {
             var expireDate = new SqlParameter()
             {
@@ -63,7 +63,7 @@ namespace PelteRia.Services.Implementaions
                 Direction = System.Data.ParameterDirection.Output
             };
 
-            _uow.ExecuteSqlCommand("EXEC InsertUserPlan @PlanId = {0},@PaymentId = {1},@VoucherPlanId = {2},@UserId = {3},@Description = {4},@ExpireDate = {5} output", planId, paymentId, VoucherPlanId, userId, description, expireDate);
+            _uow.ExecuteSqlCommand("EXEC InsertUserPlan @PlanId = {0},@PaymentId = {1},@VoucherPlanId = {2},@UserId = {3},@Description = {4},@ExpireDate = {5} output", planId, paymentId, voucherPlanId, userId, description, expireDate);
 
             return (DateTime)expireDate.Value;
         }
@@ -105,7 +105,7 @@ namespace PelteRia.Services.Implementaions
             var message = new System.Text.StringBuilder();
             message.AppendLine($"{userPlan.User.Name} عزیز");
             message.AppendLine($"اشتراک {userPlan.Plan.Title} تا تاریخ {userPlan.ExpireDate.ToShortPersianDateTimeString(true)} فعال گردید.");
-            message.Append($"سامانه نمونه");
+            message.Append("سامانه نمونه");
 
             _smsService.SendMessageAsync(userPlan.User.Mobile, message.ToString());
         }

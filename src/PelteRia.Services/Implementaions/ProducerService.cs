@@ -75,10 +75,10 @@ namespace PelteRia.Services.Implementaions
         {
             var result = new PagedQueryResult<ProducerViewModel>();
 
-            var db = _producer.AsNoTracking().OrderByDescending(x => x.CreateDate).AsQueryable();
-            var model = db.Skip((viewModel.Page - 1) * viewModel.PageSize).Take(viewModel.PageSize).ToList();
+            var query = _producer.AsNoTracking().OrderByDescending(x => x.CreateDate).AsQueryable();
+            var model = query.Skip((viewModel.Page - 1) * viewModel.PageSize).Take(viewModel.PageSize).ToList();
 
-            result.TotalItems = db.Count();
+            result.TotalItems = query.Count();
             result.Items = _mapper.Map<List<ProducerViewModel>>(model);
 
             return result;

@@ -63,17 +63,17 @@ public class SubjectService : ISubjectService
     {
         PagedQueryResult<SubjectViewModel> queryResult = new();
 
-        IQueryable<Subject> cartoonByTags = _subject
+        IQueryable<Subject> subjects = _subject
             .AsNoTracking()
             .Where(x => x.ExitDate == null)
             .OrderByDescending(x => x.CreateDate)
             .AsQueryable();
 
-        IQueryable<Subject> pageItems = cartoonByTags
+        IQueryable<Subject> pageItems = subjects
             .Skip((viewModel.Page - 1) * viewModel.PageSize)
             .Take(viewModel.PageSize);
 
-        queryResult.TotalItems = cartoonByTags.Count();
+        queryResult.TotalItems = subjects.Count();
         queryResult.Items = _mapper.Map<List<SubjectViewModel>>(pageItems.ToList());
 
         return queryResult;
@@ -82,7 +82,7 @@ public class SubjectService : ISubjectService
     public void Add(SubjectViewModel viewModel)
     {
         /// order find
-        var isOrder = _subject.OrderByDescending(x => x.Id).FirstOrDefault();
+        var lastSubject = _subject.OrderByDescending(x => x.Id).FirstOrDefault();
         /// mapping
         Subject subject = _mapper.Map<Subject>(viewModel);
         /// cover save
@@ -93,7 +93,7 @@ public class SubjectService : ISubjectService
         subject.UserId = _httpContextAccessor.HttpContext.User.Identity.GetUserId();
         subject.IsActive = true;
         subject.CreateDate = DateTime.Now;
-        subject.Order = isOrder != null ? (isOrder.Order) + 1 : 1;
+        subject.Order = lastSubject != null ? lastSubject.Order + 1 : 1;
         subject.UniqueId = GenerateUniqueId();
         _subject.Add(subject);
         _uow.SaveChanges();
@@ -105,22 +105,22 @@ public class SubjectService : ISubjectService
     }
     public SubjectViewModel GetById(int id)
     {
-        var resAll = _subject.AsNoTracking().FirstOrDefault(x => x.Id == id);
-        return _mapper.Map<SubjectViewModel>(resAll);
+        var subject = _subject.AsNoTracking().FirstOrDefault(x => x.Id == id);
+        return _mapper.Map<SubjectViewModel>(subject);
     }
 
     public void Edit(SubjectViewModel viewModel)
     {
-        var resContent = _subject.FirstOrDefault(x => x.Id == viewModel.Id);
+        var subject = _subject.FirstOrDefault(x => x.Id == viewModel.Id);
 
-        resContent.Title = viewModel.Title.Trim();
-        resContent.Name = viewModel.Name.Trim();
-        resContent.Description = viewModel.Description;
+        subject.Title = viewModel.Title.Trim();
+        subject.Name = viewModel.Name.Trim();
+        subject.Description = viewModel.Description;
 
         /// cover save
         if (!string.IsNullOrEmpty(viewModel.Image))
         {
-            resContent.ImagePath = SaveImage(viewModel.Image);
+            subject.ImagePath = SaveImage(viewModel.Image);
         }
 
         _uow.SaveChanges();
@@ -179,9 +179,9 @@ public class SubjectService : ISubjectService
         var cacheKey = "Subject-by-active-video";
 
         if (_memoryCache.TryGetValue(cacheKey, out List<Api_SubjectViewModel> viewModel)) return viewModel;
-        string ssql = "EXEC [dbo].[GetSubjectByActiveVideo]";
+        string sql = "EXEC [dbo].[GetSubjectByActiveVideo]";
              var result = _uow.Set<Sp_GetSubjectByActiveVideo>()
-                .FromSqlRaw(ssql)
+                .FromSqlRaw(sql)
                 .ToList();
              viewModel = _mapper.Map<List<Api_SubjectViewModel>>(result);
 

@@ -35,9 +35,9 @@ public class TagService : ITagService
     }
     public List<TagViewModel> GetTagByUsed(string name)
     {
-        string ssql = "EXEC GetTagByUsed @Name = {0}";
+        string sql = "EXEC GetTagByUsed @Name = {0}";
         var tags = _uow.Set<Sp_GetTagByUsed>()
-           .FromSqlRaw(ssql, name).ToList();
+           .FromSqlRaw(sql, name).ToList();
         var viewmodel = _mapper.Map<List<TagViewModel>>(tags);
         return viewmodel;
     }
@@ -64,14 +64,14 @@ public class TagService : ITagService
     {
         PagedQueryResult<TagViewModel> queryResult = new();
 
-        IQueryable<Tag> cartoonByTags = _tag.AsNoTracking()
+        IQueryable<Tag> tags = _tag.AsNoTracking()
             .OrderByDescending(x => x.CreateDate)
             .AsQueryable();
 
-        IQueryable<Tag> pageItems = cartoonByTags.Skip((viewModel.Page - 1) * viewModel.PageSize)
+        IQueryable<Tag> pageItems = tags.Skip((viewModel.Page - 1) * viewModel.PageSize)
            .Take(viewModel.PageSize);
 
-        queryResult.TotalItems = cartoonByTags.Count();
+        queryResult.TotalItems = tags.Count();
         queryResult.Items = _mapper.Map<List<TagViewModel>>(pageItems.ToList());
 
         return queryResult;

@@ -38,14 +38,14 @@ namespace PelteRia.Services.Implementaions
 
         public (int VoucherId,int VoucherPlanId) VoucherValidation(string voucher, int? planId = null)
         {
-            var VoucherPlanId = new SqlParameter
+            var voucherPlanId = new SqlParameter
             {
                 ParameterName = "@VoucherPlanId",
                 DbType = DbType.Int32,
                 Direction = ParameterDirection.Output
             };
 
-            var VoucherId = new SqlParameter
+            var voucherId = new SqlParameter
             {
                 ParameterName = "@VoucherId",
                 DbType = DbType.Int32,
@@ -54,9 +54,9 @@ namespace PelteRia.Services.Implementaions
 
             var query = "EXEC [dbo].[VoucherValidation] @Voucher = {0},@PlanId = {1},@VoucherId = {2} OUTPUT,@VoucherPlanId = {3} OUTPUT,@UserId = {4}";
 
-            _uow.ExecuteSqlCommand(query, new object[] { voucher, planId, VoucherId,VoucherPlanId, _context.HttpContext.User.Identity.IsAuthenticated ? _context.HttpContext.User.Identity.GetUserId() : (int?)null });
+            _uow.ExecuteSqlCommand(query, new object[] { voucher, planId, voucherId,voucherPlanId, _context.HttpContext.User.Identity.IsAuthenticated ? _context.HttpContext.User.Identity.GetUserId() : (int?)null });
 
-            return ((int)VoucherId.Value,(int)VoucherPlanId.Value);
+            return ((int)voucherId.Value,(int)voucherPlanId.Value);
         }
 
         public PlanClientViewModel GetPlanWithVoucher(int planId, int voucherPlanId)
@@ -86,7 +86,7 @@ namespace PelteRia.Services.Implementaions
         public PagedQueryResult<VoucherListDto> GetPaged(VoucherListQueryModel viewModel)
         {
             var result = new PagedQueryResult<VoucherListDto>();
-            var query = _voucher.Where(x => x.GroupId == null && !x.ExpireDate.HasValue); ;
+            var query = _voucher.Where(x => x.GroupId == null && !x.ExpireDate.HasValue);
             result.TotalItems = query.Count();
             result.Items = query
                 .OrderByDescending(x => x.CreateDate)
@@ -117,7 +117,7 @@ namespace PelteRia.Services.Implementaions
             if (!string.IsNullOrWhiteSpace(model.Code))
             {
                 var isExist = _voucher.Any(x => x.Code == model.Code.Trim());
-                if (isExist == true)
+                if (isExist)
                 {
                     throw new Exception("کد تخفیف وارد شده نامعتبر است");
                 }

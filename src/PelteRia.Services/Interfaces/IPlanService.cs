@@ -8,7 +8,7 @@ public interface IPlanService
 
     PlanClientViewModel GetActivePlanById(int id);
 
-    DateTime AddUserPlan(int userId, int planId, long? paymentId = null, int? VoucherPlanId = null, string? description = null);
+    DateTime AddUserPlan(int userId, int planId, long? paymentId = null, int? voucherPlanId = null, string? description = null);
 
     PlanClientViewModel GetCurrent();
 
