@@ -138,13 +138,12 @@ namespace PelteRia.ClientApi.Controllers
         [HttpGet("payment/transactions/page/{page}/size/{pageSize}")]
         public PagedQueryResult<TransactionPagedViewModel> GetPagedTransaction(int page, int pageSize)
         {
-            var result = _paymentService.GetPagedTransaction(new PaymentQueryViewModel()
+            return _paymentService.GetPagedTransaction(new PaymentQueryViewModel()
             {
                 UserId = User.Identity.GetUserId(),
                 Page = page,
                 PageSize = pageSize
             });
-            return result;
         }
     }
 }

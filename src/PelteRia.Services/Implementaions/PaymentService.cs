@@ -176,11 +176,8 @@ public class PaymentService : IPaymentService
             }), Encoding.UTF8, "application/json");
             var response = _httpClient.PostAsync("api/v3/transaction", content).Result;
             response.EnsureSuccessStatusCode();
-            var record =
-                JsonSerializer.Deserialize<VandarBankResultDto>(response.Content.ReadAsStringAsync().Result,
-                    new JsonSerializerOptions() { PropertyNameCaseInsensitive = true });
-
-            return record;
+            return JsonSerializer.Deserialize<VandarBankResultDto>(response.Content.ReadAsStringAsync().Result,
+                new JsonSerializerOptions() { PropertyNameCaseInsensitive = true });
         }
         catch (Exception ex)
         {

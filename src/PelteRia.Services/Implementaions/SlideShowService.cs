@@ -124,7 +124,7 @@ public class SlideShowService : ISlideShowService
 
     public async Task<SlideShowDto> GetById(int id)
     {
-        var model = await _slideShow.AsNoTracking().Include(x => x.Cartoon).Include(x => x.Video).Where(x => x.Id == id && x.DeleteDate == null)
+        return await _slideShow.AsNoTracking().Include(x => x.Cartoon).Include(x => x.Video).Where(x => x.Id == id && x.DeleteDate == null)
             .Select(x => new SlideShowDto()
             {
                 Id = x.Id,
@@ -141,8 +141,6 @@ public class SlideShowService : ISlideShowService
                 VideoId = x.VideoId,
                 VideoName = x.Video == null ? "" : x.Video.Title
             }).FirstOrDefaultAsync();
-
-        return model;
     }
 
     public async Task Edit(SlideShowDto viewModel)

@@ -55,8 +55,7 @@ public class SubjectService : ISubjectService
              && x.Id != id
              && x.ExitDate == null);
         }
-        var data = _mapper.Map<SubjectViewModel>(res.FirstOrDefault());
-        return data;
+        return _mapper.Map<SubjectViewModel>(res.FirstOrDefault());
     }
 
     public PagedQueryResult<SubjectViewModel> GetPagedSubject(SubjectQueryViewModel viewModel)

@@ -30,16 +30,14 @@ public class TagService : ITagService
     public List<TagViewModel> GetList()
     {
         var res = _tag.ToList();
-        var data = _mapper.Map<List<TagViewModel>>(res);
-        return data;
+        return _mapper.Map<List<TagViewModel>>(res);
     }
     public List<TagViewModel> GetTagByUsed(string name)
     {
         string sql = "EXEC GetTagByUsed @Name = {0}";
         var tags = _uow.Set<Sp_GetTagByUsed>()
            .FromSqlRaw(sql, name).ToList();
-        var viewmodel = _mapper.Map<List<TagViewModel>>(tags);
-        return viewmodel;
+        return _mapper.Map<List<TagViewModel>>(tags);
     }
 
     public List<int> AddRange(List<string> names)
@@ -103,15 +101,13 @@ public class TagService : ITagService
         {
             res = res.Where(x => x.Name == name && x.Id != id);
         }
-        var data = _mapper.Map<TagViewModel>(res.FirstOrDefault());
-        return data;
+        return _mapper.Map<TagViewModel>(res.FirstOrDefault());
     }
 
     public TagViewModel GetById(int id)
     {
         var res = _tag.AsNoTracking().FirstOrDefault(x => x.Id == id);
-        var data = _mapper.Map<TagViewModel>(res);
-        return data;
+        return _mapper.Map<TagViewModel>(res);
     }
 
     public List<ViewModels.Video.Tags> GetByCartoonId(int cartoonId)

@@ -64,7 +64,7 @@ namespace PelteRia.Services.Implementaions
             var voucherPlan = _voucherPlan.AsNoTracking().FirstOrDefault(x => x.PlanId == planId && x.Id == voucherPlanId);
             var plan = _plan.AsNoTracking().FirstOrDefault(x => x.Id == planId && x.ExitDate == null);
            
-            var planResult = new PlanClientViewModel
+            return new PlanClientViewModel
             {
                 Id = plan.Id,
                 Title = plan.Title,
@@ -80,7 +80,6 @@ namespace PelteRia.Services.Implementaions
                                 ? plan.OffPrice - (plan.OffPrice * voucherPlan.Amount / 100)
                                 : 0
             };
-            return planResult;
         }
 
         public PagedQueryResult<VoucherListDto> GetPaged(VoucherListQueryModel viewModel)
